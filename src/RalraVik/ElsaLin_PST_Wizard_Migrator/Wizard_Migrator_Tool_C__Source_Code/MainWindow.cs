@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using System.Diagnostics;
+using Aspose.Email.Clients.Exchange;
+using Aspose.Email.Clients.Exchange.WebService;
+using PstReader;
+
+namespace PSTConverterWizard
+{
+    public partial class MainWindow : System.Windows.Forms.Form
+    {
+        #region MigrateMBox
+        private void ConvertMailboxes()
+        {
+            
+            try
+            {
+				int nStartIndex = strSourceDirectory.Length;
+				bool folderMigrated = true;
+
+				string strOldGetMailboxes = string.Empty;
+				string strOldInboxName = string.Empty;
+				
+                //Read each folder from the Source Folder List
+               for (int i = 0; i < srcMboxFiles.Count; i++)
+                {
+                    try
+                    {
+						if (exchangeMode)
+						{
+							break;
+						}
+
+						string strInbox = string.Empty;
+						
+					
+						int nLastSlash = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						if (nLastSlash != -1)
+						{
+							strInbox = srcMboxFiles[i].ToString().Substring(nLastSlash + 1);
+							
+							currentFileName = strInbox;
+						}
+
+						string strNewInbox = destinationTextBox.Text.ToString() + ResourceStrings.GetString(18736) + strInbox;
+						currentFolderName = strNewInbox;
+
+                        if (!impersonateCheckBox.Checked)
+                        {
+                            //if the file path exist then get the Folder info if folder doesn't exist then create folder in Mailbox 
+                            if (createFolderCheckBox.Checked)
+                            {
+                                folderInfo = Client.GetFolderInfo(mailboxInfo.RootUri);
+                            }
+                            else
+                            {
+                                folderInfo = Client.CreateFolder(mailboxInfo.RootUri, strNewInbox);
+                            }
+                        }
+                        else
+						{
+
+							if (impersonateCheckBox.Checked)
+							{
+								try
+								{
+									
+									string strUser_From_List = String.Empty;
+									
+
+									string tmp_strND_Source_Inbox = srcMboxFiles[i].ToString();
+
+									int nLastSlash_Source_Inbox = tmp_strND_Source_Inbox.LastIndexOf('\\');
+									if (nLastSlash_Source_Inbox != -1)
+									{
+										tmp_strND_Source_Inbox = tmp_strND_Source_Inbox.Substring(nLastSlash_Source_Inbox + 1);
+									}
+
+									for (int k = 0; k < mailboxKeys.Count; k++)
+									{
+										try
+										{
+											if ((tmp_strND_Source_Inbox.IndexOf(mailboxKeys[k], 0, tmp_strND_Source_Inbox.Length, StringComparison.OrdinalIgnoreCase) == 0) || (mailboxKeys[k].IndexOf(tmp_strND_Source_Inbox, 0, tmp_strND_Source_Inbox.Length, StringComparison.OrdinalIgnoreCase) == 0))
+											{
+												strUser_From_List = cellValues[k];
+												break;
+											}
+										}
+										catch
+										{
+										}
+									}
+
+									if (strUser_From_List != ResourceStrings.GetString(5445))
+									{
+										try
+										{
+											try
+											{
+												Client.ImpersonateUser(ItemChoice.SmtpAddress, strUser_From_List);
+											}
+											catch (System.Exception ex)
+											{
+											}
+											
+
+											ExchangeMailboxInfo tmp_Mailbox = Client.GetMailboxInfo(strUser_From_List);
+
+											mailboxInfo = tmp_Mailbox;
+
+											string tmp_strEvaluateUser = strUser_From_List;
+
+											if (tmp_strEvaluateUser != strOldGetMailboxes)
+											{
+												if (tmp_strEvaluateUser.Length > 0)
+												{
+													try
+													{
+														string strLogmsg = String.Empty;
+														strLogmsg = ResourceStrings.GetString(23668) + ResourceStrings.GetString(14993) + tmp_strND_Source_Inbox;
+														WriteLogLine(strLogmsg);
+														strLogmsg = ResourceStrings.GetString(23943) + ResourceStrings.GetString(14993) + tmp_strEvaluateUser;
+														WriteLogLine(strLogmsg);
+													}
+													catch
+													{
+													}
+												}
+												
+												strOldInboxName = tmp_strND_Source_Inbox;
+												strOldGetMailboxes = tmp_strEvaluateUser;
+											}
+										}
+										catch
+										{
+											continue;
+										}
+									}
+									else
+									{
+										continue;
+									}
+
+									if (createFolderCheckBox.Checked)
+									{
+										try
+										{
+											string strRelativePath = string.Empty;
+											string strFirstFolder = string.Empty;
+
+											for (int t = 0; t < srcMboxFiles.Count; t++)
+											{
+												int nSlash = srcMboxFiles[t].ToString().IndexOf('\\', nStartIndex);
+												if (nSlash != -1)
+												{
+													strRelativePath = srcMboxFiles[t].ToString().Substring(nSlash + 1);
+													if (t > 0)
+													{
+														if (strRelativePath.IndexOf(strFirstFolder, 0) != 0)
+														{
+															folderMigrated = false;
+															break;
+														}
+													}
+													else
+													{
+														strFirstFolder = strRelativePath;
+														nSlash = strFirstFolder.IndexOf(ResourceStrings.GetString(4902), 0);
+														if (nSlash != -1)
+														{
+															strFirstFolder = strFirstFolder.Substring(0, nSlash);
+														}
+													}
+												}
+											}
+										}
+										catch
+										{
+										}
+
+										folderInfo = Client.GetFolderInfo(mailboxInfo.RootUri);
+									}
+									else
+									{
+										//Check the Folder exist if not create Folder
+										bool folderExists = Client.FolderExists(mailboxInfo.RootUri, strNewInbox, out folderInfo);
+										if (folderInfo == null)
+											folderInfo = Client.CreateFolder(mailboxInfo.RootUri, strNewInbox);
+									}
+								}
+								catch
+								{
+								}
+							}
+						}
+
+						currentMboxPath = srcMboxFiles[i].ToString();
+						
+						ReadFolderStructure(24, null, "", srcMboxFiles[i].ToString(), "", folderInfo, null, null, null);						
+                    }
+                    catch (System.Exception ex)
+                    {
+						System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+						Close_Wizard_Migrator();
+                        return;
+                    }					
+                }
+
+				//Close the reader
+                if (personalStorage != null)
+                    personalStorage.Dispose();
+
+				string completeMigrationMsg;
+
+				if (exchangeMode)
+				{					
+					completeMigrationMsg = ResourceStrings.GetString(21949);
+				}
+				else
+				{
+					completeMigrationMsg = ResourceStrings.GetString(21988);
+				}
+
+                //Display the folder name that has been Extracted and Pushed into the Exchange mailbox (Folder name)
+				string strTarget_UserCapture = destinationTextBox.Text.Trim();
+
+				if (createFolderCheckBox.Checked)
+					strTarget_UserCapture = String.Empty;
+
+				completeMigrationMsg = completeMigrationMsg + ResourceStrings.GetString(23980) + strTarget_UserCapture;
+
+				//Report validation
+				try
+				{
+					string strLogMsg = ResourceStrings.GetString(24116)+ strTarget_UserCapture;
+					WriteLogLine(strLogMsg);
+					if (exchangeMode)
+					{
+						string[] tmpstrLogMsg = { ResourceStrings.GetString(22163) };
+						WriteLogLine(String.Concat(tmpstrLogMsg));
+					}
+					else
+					{
+						string[] tmpstrLogMsg = { ResourceStrings.GetString(22218) };
+						WriteLogLine(String.Concat(tmpstrLogMsg));
+					}
+				}
+				catch
+				{
+				}
+
+                //Display message         				
+				Close_Wizard_Migrator();
+				
+				MainWindow.TopMostMessageBox.Show(completeMigrationMsg, applicationTitle);
+
+				if (showSummary)
+				{
+					completeMigrationMsg = ResourceStrings.GetString(22303);
+					MainWindow.TopMostMessageBox.Show(completeMigrationMsg, applicationTitle);
+				}
+				string spreadsheet_Report_file = strInstallationPath + ResourceStrings.GetString(3218);
+
+                //Open the report file
+                if (System.IO.File.Exists(spreadsheet_Report_file))
+                    System.Diagnostics.Process.Start(ResourceStrings.GetString(22513), spreadsheet_Report_file);              
+            }
+            catch (System.Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+                Close_Wizard_Migrator();
+            }
+            
+        }
+
+		private void LoadLocalizedLabels(ref string strDescider, ref string strSourceFound, ref string strMailSource_Label, ref string strCheckMailSource, ref string strNewMBName_Label, ref string strGroupBoxText, ref string strMigrateAll_Label)
+		{
+			if (formatIndex == 1)
+			{
+				strDescider = ResourceStrings.GetString(24191);
+
+				strSourceFound = ResourceStrings.GetString(24226);
+				strMailSource_Label = ResourceStrings.GetString(24247);
+				strCheckMailSource = ResourceStrings.GetString(24270);
+				strNewMBName_Label = ResourceStrings.GetString(24289);
+				strGroupBoxText = ResourceStrings.GetString(24320);
+				strMigrateAll_Label = ResourceStrings.GetString(24333);
+			}
+			else
+			{
+				if (formatIndex == 2)
+				{
+					strDescider = ResourceStrings.GetString(24364);
+
+					strSourceFound = ResourceStrings.GetString(24401);
+					strMailSource_Label = ResourceStrings.GetString(24438);
+					strCheckMailSource = ResourceStrings.GetString(24465);
+					strGroupBoxText = ResourceStrings.GetString(24486);
+					strMigrateAll_Label = ResourceStrings.GetString(24507);
+				}
+				else
+				{
+					if (formatIndex == 3)
+					{
+						strDescider = ResourceStrings.GetString(24524);
+
+						strSourceFound = ResourceStrings.GetString(24559);
+
+						strMailSource_Label = ResourceStrings.GetString(24582);
+						strCheckMailSource = ResourceStrings.GetString(24605);
+
+						strGroupBoxText = ResourceStrings.GetString(24622);
+						strMigrateAll_Label = ResourceStrings.GetString(24639);
+					}
+					else
+					{
+						if (formatIndex == 4)
+						{
+							strDescider = ResourceStrings.GetString(24656);
+
+							strSourceFound = ResourceStrings.GetString(24697);
+
+							strMailSource_Label = ResourceStrings.GetString(24734);
+							strCheckMailSource = ResourceStrings.GetString(24769);
+
+							strGroupBoxText = ResourceStrings.GetString(24786);
+							strMigrateAll_Label = ResourceStrings.GetString(24807);
+						}
+						else
+						{
+							if (formatIndex == 5)
+							{
+								strDescider = ResourceStrings.GetString(24826);
+
+								strSourceFound = ResourceStrings.GetString(24849);
+
+								strMailSource_Label = ResourceStrings.GetString(24862);
+								strCheckMailSource = ResourceStrings.GetString(24875);
+
+								strGroupBoxText = ResourceStrings.GetString(24622);
+								strMigrateAll_Label = ResourceStrings.GetString(24888);
+							}
+							else
+							{
+								if (formatIndex == 6)
+								{
+									strDescider = ResourceStrings.GetString(24907);
+
+									strSourceFound = ResourceStrings.GetString(24944);
+									strMailSource_Label = ResourceStrings.GetString(24959);
+									strCheckMailSource = ResourceStrings.GetString(24972);
+									strGroupBoxText = ResourceStrings.GetString(24622);
+									strMigrateAll_Label = ResourceStrings.GetString(24888);
+								}
+								else
+								{
+									if (formatIndex == 7)
+									{
+										strDescider = ResourceStrings.GetString(24983);
+
+										strSourceFound = ResourceStrings.GetString(24998);
+										strMailSource_Label = ResourceStrings.GetString(25029);
+										strCheckMailSource = ResourceStrings.GetString(25060);
+
+										strGroupBoxText = ResourceStrings.GetString(24786);
+										strMigrateAll_Label = ResourceStrings.GetString(25071);
+									}
+									else
+									{
+										if (formatIndex == 8)
+										{
+											strDescider = ResourceStrings.GetString(25088);
+
+											strSourceFound = ResourceStrings.GetString(25107);
+											strMailSource_Label = ResourceStrings.GetString(25126);
+											strCheckMailSource = ResourceStrings.GetString(25143);
+											strGroupBoxText = ResourceStrings.GetString(25164);
+											strMigrateAll_Label = ResourceStrings.GetString(25183);
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+        #endregion
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace PstReader
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+        }
+    }
+}
