@@ -398,7 +398,7 @@ namespace PSTConverterWizard
                                             PdfGState graphicsState = new PdfGState();
                                             graphicsState.FillOpacity = 0.4f;
                                             content.SetGState(graphicsState);
-                                            content.SetColorFill(iTextSharp.text.BaseColor.BLUE);
+                                            content.SetColorFill(iTextSharp.text.BaseColor.Blue);
                                             content.BeginText();
                                             content.ShowTextAligned(iTextSharp.text.Element.ALIGN_CENTER, ResourceStrings.GetString(31415), pageSize.Width / 2f, pageSize.Height / 2f, 45f);
                                             content.EndText();

@@ -92,7 +92,7 @@ namespace PSTConverterWizard
                     if (n > 0)
                     {
 
-                        int nLastSlash = filenames[0].ToString().LastIndexOf('\\');
+                        int nLastSlash = filenames[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (nLastSlash != -1)
                         {
                             string strsrcFolderPath = filenames[0].Substring(0, nLastSlash);

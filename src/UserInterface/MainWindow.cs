@@ -157,40 +157,40 @@ namespace PSTConverterWizard
                                     try
                                     {
                                         string header = Encoding.UTF8.GetString(buffer);
-                                        if (header.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36629), 0) != -1)
+                                        if (header.IndexOf(ResourceStrings.GetString(36629), 0) != -1)
                                         {
                                             found = true;
                                             if (checkOnly)
                                             {
                                                 break;
                                             }
-                                            int start = header.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36629), 0);
-                                            int end = header.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(31307), start);
+                                            int start = header.IndexOf(ResourceStrings.GetString(36629), 0);
+                                            int end = header.IndexOf(ResourceStrings.GetString(31307), start);
                                             if (end != -1)
                                             {
                                                 string addresses = header.Substring(start, end - start);
-                                                int nextEnd = header.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(31307), end + 1);
+                                                int nextEnd = header.IndexOf(ResourceStrings.GetString(31307), end + 1);
                                                 string continuation = string.Empty;
                                                 if (nextEnd != -1)
                                                 {
                                                     continuation = header.Substring(end, nextEnd - end);
-                                                    if (continuation.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36660), 0) >= 0)
+                                                    if (continuation.IndexOf(ResourceStrings.GetString(36660), 0) >= 0)
                                                     {
-                                                        continuation = continuation.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36660), "");
-                                                        continuation = continuation.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(31307), "");
+                                                        continuation = continuation.Replace(ResourceStrings.GetString(36660), "");
+                                                        continuation = continuation.Replace(ResourceStrings.GetString(31307), "");
                                                         addresses += continuation;
                                                     }
-                                                    else if (continuation.IndexOf(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(34446), 0) >= 0)
+                                                    else if (continuation.IndexOf(ResourceStrings.GetString(34446), 0) >= 0)
                                                     {
-                                                        continuation = continuation.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(34446), "");
-                                                        continuation = continuation.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(31307), "");
+                                                        continuation = continuation.Replace(ResourceStrings.GetString(34446), "");
+                                                        continuation = continuation.Replace(ResourceStrings.GetString(31307), "");
                                                         addresses += continuation;
                                                     }
                                                 }
-                                                addresses = addresses.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36629), "");
-                                                addresses = addresses.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36683), "");
-                                                addresses = addresses.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36704), "");
-                                                addresses = addresses.Replace(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36719), "");
+                                                addresses = addresses.Replace(ResourceStrings.GetString(36629), "");
+                                                addresses = addresses.Replace(ResourceStrings.GetString(36683), "");
+                                                addresses = addresses.Replace(ResourceStrings.GetString(36704), "");
+                                                addresses = addresses.Replace(ResourceStrings.GetString(36719), "");
                                                 addresses = addresses.Trim();
                                                 NormalizeContentString(ref addresses);
                                                 while (true)
@@ -198,12 +198,12 @@ namespace PSTConverterWizard
                                                     int commaIndex = addresses.IndexOf(',', 0);
                                                     if (commaIndex == -1)
                                                     {
-                                                        this.c2e090e5b3be53cf240b2752b041335bc(addresses, node);
+                                                        this.AddAddressNode(addresses, node);
                                                         break;
                                                     }
                                                     string address = addresses.Substring(0, commaIndex);
                                                     addresses = addresses.Remove(0, commaIndex + 1);
-                                                    this.c2e090e5b3be53cf240b2752b041335bc(address, node);
+                                                    this.AddAddressNode(address, node);
                                                 }
                                             }
                                         }
@@ -232,7 +232,7 @@ namespace PSTConverterWizard
                             {
                             }
                         }
-                        this.ce510564eb86c89c1cc90eb9fad2d71c2();
+                        this.RestoreScanControls();
                         fileStream.Close();
                         mboxReader.Dispose();
                         if (!this.confirmed && !checkOnly)
@@ -251,7 +251,7 @@ namespace PSTConverterWizard
                 }
                 catch
                 {
-                    this.ce510564eb86c89c1cc90eb9fad2d71c2();
+                    this.RestoreScanControls();
                     result = false;
                 }
             }
@@ -345,18 +345,18 @@ namespace PSTConverterWizard
                         {
                             if (this.owner.operationMode == 24 && this.owner.pathTextBox.Text.Trim() == string.Empty)
                             {
-                                message = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41691);
+                                message = ResourceStrings.GetString(41691);
                                 buttons = MessageBoxButtons.OK;
                                 MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                                this.owner.ce510564eb86c89c1cc90eb9fad2d71c2();
+                                this.owner.RestoreScanControls();
                                 finished = true;
                             }
                             else if (this.owner.operationMode != 24 && (this.owner.pathTextBox.Text.Trim() == string.Empty || this.owner.passwordTextBox.Text.Trim() == string.Empty))
                             {
-                                message = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41744);
+                                message = ResourceStrings.GetString(41744);
                                 buttons = MessageBoxButtons.OK;
                                 MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                                this.owner.ce510564eb86c89c1cc90eb9fad2d71c2();
+                                this.owner.RestoreScanControls();
                                 finished = true;
                             }
                         }
@@ -371,11 +371,11 @@ namespace PSTConverterWizard
                                 {
                                     if (this.owner.impersonateCheckBox.Checked)
                                     {
-                                        this.owner.c680b93c775e4e4fcfe01ed1a4e00dac4(0);
+                                        this.owner.ShowMailboxScreen(0);
                                     }
                                     else
                                     {
-                                        this.owner.c5b542c9bab60814f03d35f4a54b10dfe(-1);
+                                        this.owner.ShowConnectScreen(-1);
                                     }
 
                                     this.credential = null;
@@ -390,15 +390,15 @@ namespace PSTConverterWizard
                                     {
                                         IPublicClientApplication publicClientApplication =
                                             PublicClientApplicationBuilder
-                                                .Create(this.owner.c0726ffd87199b982aec4c9efd310a204)
-                                                .WithRedirectUri(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41819))
+                                                .Create(this.owner.azureClientId)
+                                                .WithRedirectUri(ResourceStrings.GetString(41819))
                                                 .WithAuthority(AzureCloudInstance.AzurePublic,
-                                                    ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41858),
+                                                    ResourceStrings.GetString(41858),
                                                     true)
                                                 .Build();
                                         this.clientApp = publicClientApplication;
                                         string[] array = new string[1];
-                                        array[0] = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(30571);
+                                        array[0] = ResourceStrings.GetString(30571);
                                         this.scopes = array;
                                         tokenAwaiter = this.clientApp.AcquireTokenInteractive(this.scopes).ExecuteAsync().GetAwaiter();
                                         if (!tokenAwaiter.IsCompleted)
@@ -436,12 +436,12 @@ namespace PSTConverterWizard
                                 }
 
                                 this.serverUrls = new List<string>();
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(36738));
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41871));
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(41958));
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(42047));
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(42148));
-                                this.serverUrls.Add(ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(42241));
+                                this.serverUrls.Add(ResourceStrings.GetString(36738));
+                                this.serverUrls.Add(ResourceStrings.GetString(41871));
+                                this.serverUrls.Add(ResourceStrings.GetString(41958));
+                                this.serverUrls.Add(ResourceStrings.GetString(42047));
+                                this.serverUrls.Add(ResourceStrings.GetString(42148));
+                                this.serverUrls.Add(ResourceStrings.GetString(42241));
                                 for (serverIndex = 0; serverIndex < this.serverUrls.Count; serverIndex++)
                                 {
                                     try
@@ -467,22 +467,22 @@ namespace PSTConverterWizard
                                 this.owner.mailboxInfo = this.owner.Client.GetMailboxInfo(this.owner.pathTextBox.Text);
                                 if (this.owner.Client == null)
                                 {
-                                    message = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(42326);
+                                    message = ResourceStrings.GetString(42326);
                                     buttons = MessageBoxButtons.OK;
                                     MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                                    this.owner.ce510564eb86c89c1cc90eb9fad2d71c2();
+                                    this.owner.RestoreScanControls();
                                     finished = true;
                                 }
                                 else
                                 {
-                                    this.owner.cffab111c5c96b22f9a572fa7cff240b8 = this.owner.mailboxInfo;
+                                    this.owner.connectedMailbox = this.owner.mailboxInfo;
                                     if (this.owner.impersonateCheckBox.Checked)
                                     {
                                         try
                                         {
-                                            this.owner.ca655662cc1c4e9ca97bfe0f55a259788 = this.owner.Client.GetMailboxes();
-                                            this.owner.cd016788ac9b2a36f6f11bb89a5a4f158 = true;
-                                            this.owner.c680b93c775e4e4fcfe01ed1a4e00dac4(1);
+                                            this.owner.availableMailboxes = this.owner.Client.GetMailboxes();
+                                            this.owner.mailboxesLoaded = true;
+                                            this.owner.ShowMailboxScreen(1);
                                             finished = true;
                                         }
                                         catch
@@ -491,7 +491,7 @@ namespace PSTConverterWizard
                                     }
                                     else
                                     {
-                                        this.owner.cd016788ac9b2a36f6f11bb89a5a4f158 = false;
+                                        this.owner.mailboxesLoaded = false;
                                     }
                                 }
                             }
@@ -499,26 +499,26 @@ namespace PSTConverterWizard
                             {
                                 if (this.owner.Client == null)
                                 {
-                                    message = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(42326);
+                                    message = ResourceStrings.GetString(42326);
                                     buttons = MessageBoxButtons.OK;
                                     MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                                    this.owner.ce510564eb86c89c1cc90eb9fad2d71c2();
+                                    this.owner.RestoreScanControls();
                                     finished = true;
                                 }
                             }
 
                             if (!finished)
                             {
-                                this.owner.c1e898abb2f190e713e871373e0e87b21();
+                                this.owner.StartMigrationRun();
                             }
                         }
                     }
                     catch (Exception)
                     {
-                        message = ResourceStrings.cdd93d9ad11b9c78f10c9c70e94cb4592(18856);
+                        message = ResourceStrings.GetString(18856);
                         buttons = MessageBoxButtons.OK;
                         MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                        this.owner.ce510564eb86c89c1cc90eb9fad2d71c2();
+                        this.owner.RestoreScanControls();
                     }
                 }
                 catch (Exception exception)
