@@ -21,8 +21,17 @@ namespace PSTConverterWizard.Tests
 
         public Wizard()
         {
+            Set("strInstallationPath", AppDomain.CurrentDomain.BaseDirectory);
+            Set("tempFolderPath", NewFolder() + Path.DirectorySeparatorChar);
             messageBoxCloser.Tick += (sender, e) => CloseMessageBoxes();
             messageBoxCloser.Start();
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "wizard-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
         }
 
         public T Get<T>(string name)
