@@ -188,11 +188,14 @@ namespace PSTConverterWizard
             this.sourceBrowseButton.SetBounds(512, 37, 90, 24);
             this.sourceBrowseButton.Text = "Browse...";
             this.sourceBrowseButton.Click += new System.EventHandler(this.BrowseFolder);
+            this.sourceBrowseButton.Click += new System.EventHandler(this.StartFillTree);
+            this.folderPathBox.KeyDown += new KeyEventHandler(this.OnFolderPathKeyDown);
             this.formatComboBox.SetBounds(105, 70, 250, 22);
             this.formatComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             this.formatComboBox.Items.AddRange(new object[] { "Outlook Express (DBX)", "Thunderbird", "Apple Mail", "Eudora", "Entourage", "Opera Mail", "Pocomail", "Sylpheed", "Netscape" });
             this.formatComboBox.Enabled = false;
             this.formatComboBox.SelectedIndexChanged += new System.EventHandler(this.OnFormatIndexChanged);
+            this.formatComboBox.SelectedIndexChanged += new System.EventHandler(this.ApplySourceLabels);
             this.formatComboBox.SelectionChangeCommitted += new System.EventHandler(this.OnFormatIndexCommitted);
             this.enableFormatCheck.SetBounds(12, 70, 90, 22);
             this.enableFormatCheck.Text = "Format:";
