@@ -35,11 +35,11 @@ namespace Domino
 
     public class NotesDatabase
     {
-        internal readonly string Path;
+        internal readonly string Folder;
 
         internal NotesDatabase(string path)
         {
-            Path = path;
+            Folder = path;
         }
 
         public NotesDocument CreateDocument() { return new NotesDocument(this); }
@@ -81,7 +81,7 @@ namespace Domino
         public bool Save(bool force, bool makeResponse, bool markRead)
         {
             if (path == null)
-                path = System.IO.Path.Combine(database.Path, (Directory.GetDirectories(database.Path).Length + 1).ToString());
+                path = Path.Combine(database.Folder, (Directory.GetDirectories(database.Folder).Length + 1).ToString());
             Write();
             return true;
         }
@@ -105,16 +105,16 @@ namespace Domino
                 text.AppendLine(entity.Name + ": " + entity.ContentType + " (" + fileName + ")");
                 foreach (NotesMIMEHeader header in entity.Headers)
                     text.AppendLine("  " + header.Name + ": " + header.Value);
-                File.WriteAllBytes(System.IO.Path.Combine(path, fileName), entity.Content);
+                File.WriteAllBytes(Path.Combine(path, fileName), entity.Content);
             }
             foreach (Tuple<string, string, byte[]> file in embeddedFiles)
             {
                 text.AppendLine(file.Item1 + ": " + file.Item2);
-                File.WriteAllBytes(System.IO.Path.Combine(path, file.Item2), file.Item3);
+                File.WriteAllBytes(Path.Combine(path, file.Item2), file.Item3);
             }
             if (folder != null)
                 text.AppendLine("Folder: " + folder);
-            File.WriteAllText(System.IO.Path.Combine(path, "Document.txt"), text.ToString());
+            File.WriteAllText(Path.Combine(path, "Document.txt"), text.ToString());
         }
     }
 
@@ -140,7 +140,7 @@ namespace Domino
         public void SetContentFromBytes(NotesStream stream, string contentType, MIME_ENCODING encoding)
         {
             ContentType = contentType;
-            Content = File.ReadAllBytes(stream.Path);
+            Content = File.ReadAllBytes(stream.FilePath);
         }
     }
 
@@ -163,17 +163,17 @@ namespace Domino
 
     public class NotesStream
     {
-        internal string Path;
+        internal string FilePath;
 
         public bool Open(string path, string charset)
         {
-            Path = path;
+            FilePath = path;
             return true;
         }
 
         public void Close()
         {
-            Path = null;
+            FilePath = null;
         }
     }
 
