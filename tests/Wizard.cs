@@ -21,7 +21,7 @@ namespace PSTConverterWizard.Tests
 
         public Wizard()
         {
-            Set("strInstallationPath", AppDomain.CurrentDomain.BaseDirectory);
+            Set("strInstallationPath", AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
             Set("tempFolderPath", NewFolder() + Path.DirectorySeparatorChar);
             messageBoxCloser.Tick += (sender, e) => CloseMessageBoxes();
             messageBoxCloser.Start();
