@@ -46,6 +46,57 @@ namespace PSTConverterWizard.Tests
         }
 
         [Fact]
+        public void ExchangeRunCopiesTheFileIntoAFolderOfTheMailbox()
+        {
+            using (Wizard wizard = Exchange(false, "Inbox.dbx"))
+            {
+                wizard.Call("ConnectMailboxes");
+                WaitForRun(wizard);
+                Assert.Equal(3, Messages("admin@example.com", "Inbox.dbx"));
+                Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23736), wizard.Messages);
+            }
+        }
+
+        [Fact]
+        public void ImpersonatedRunCopiesEachFileIntoItsChosenMailbox()
+        {
+            using (Wizard wizard = Exchange(true, "a.dbx", "b.dbx", "c.dbx"))
+            {
+                Directory.CreateDirectory(Path.Combine(EWSClient.StoreFolder, "alice@example.com"));
+                Directory.CreateDirectory(Path.Combine(EWSClient.StoreFolder, "bob@example.com"));
+                wizard.Call("ConnectMailboxes");
+                Assert.Equal(2, wizard.Get<TabControl>("wizardTabs").SelectedIndex);
+                ContextMenuStrip menu = wizard.Get<ContextMenuStrip>("gridContextMenu");
+                Assert.Equal("alice <alice@example.com>", menu.Items[1].Text);
+                for (int row = 0; row < 2; row++)
+                {
+                    wizard.Call("OnGridCellClick", null, new DataGridViewCellEventArgs(2, row));
+                    menu.Items[row + 1].PerformClick();
+                }
+                wizard.Call("ValidateAndAdvance", null, EventArgs.Empty);
+                WaitForRun(wizard);
+                Assert.Equal(3, Messages("alice@example.com", "a.dbx"));
+                Assert.Equal(3, Messages("bob@example.com", "b.dbx"));
+                Assert.Empty(Directory.GetDirectories(EWSClient.StoreFolder, "c.dbx", SearchOption.AllDirectories));
+            }
+        }
+
+        [Fact]
+        public void Office365RunCopiesTheFileIntoTheSignedInMailbox()
+        {
+            using (Wizard wizard = Exchange(false, "Inbox.dbx"))
+            {
+                wizard.Set("operationMode", 24);
+                wizard.Get<TextBox>("destinationTextBox").Text = "Imported";
+                wizard.Window.Client = EWSClient.GetEWSClient("https://127.0.0.1/EWS/Exchange.asmx", "user@example.com", "secret");
+                wizard.Set("mailboxInfo", wizard.Window.Client.GetMailboxInfo("user@example.com"));
+                wizard.Call("ConvertMailboxes");
+                Assert.Equal(3, Messages("user@example.com", Path.Combine("Imported", "Inbox.dbx")));
+                Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23980) + "Imported", wizard.Messages);
+            }
+        }
+
+        [Fact]
         public void ConnectNeedsThePasswordAndTheRunAChosenMailbox()
         {
             using (Wizard wizard = Exchange(true, "a.dbx"))
