@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Forms;
 using PstReader;
 
@@ -6,13 +8,32 @@ namespace PSTConverterWizard
 {
     public partial class MainWindow
     {
+        // The IMAP folders the run created.
+        private readonly List<string> createdFolders = new List<string>();
+
         private void StartImapUpload()
         {
-            throw new NotImplementedException();
+            serverHost = serverTextBox.Text.Trim();
+            serverPort = (int)portBox.Value;
+            loginUser = nameTextBox.Text.Trim();
+            loginPassword = passwordTextBox.Text;
+            imapProvider = imapProviderComboBox.SelectedIndex;
+            loggingEnabled = loggingCheckBox.Checked;
+            if (srcMboxFiles.Count == 0)
+                return;
+            nextButton.Enabled = false;
+            progressBar.Style = ProgressBarStyle.Marquee;
+            progressBar.Visible = true;
+            statusLabel.Visible = true;
+            Thread uploadThread = new Thread(SyncMailboxesViaImap);
+            uploadThread.IsBackground = true;
+            uploadThread.Start();
         }
 
         private void RecordCreatedFolder(string folder)
         {
+            createdFolders.Add(folder);
+            WriteLogLine(ResourceStrings.GetString(23366) + folder);
         }
     }
 }

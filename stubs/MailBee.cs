@@ -1,8 +1,15 @@
 // Stand-in for MailBee.NET's IMAP component and MIME message, handing on to MailKit and MimeKit.
+// Its methods return false (or null) on failure.
 using System;
+using System.Text.RegularExpressions;
+using MailKit;
+using MailKit.Security;
+using MimeKit;
+using StandIns;
 
 namespace MailBee.ImapMail
 {
+    [Flags]
     public enum SystemMessageFlags
     {
         None = 0,
@@ -11,7 +18,17 @@ namespace MailBee.ImapMail
 
     public static class MessageFlagSet
     {
-        public static string SystemFlagsToString(SystemMessageFlags flags) { throw new NotImplementedException(); }
+        // The IMAP form of the flags, e.g. "\Seen".
+        public static string SystemFlagsToString(SystemMessageFlags flags)
+        {
+            string text = string.Empty;
+            foreach (SystemMessageFlags flag in Enum.GetValues(typeof(SystemMessageFlags)))
+            {
+                if (flag != SystemMessageFlags.None && (flags & flag) == flag)
+                    text += (text.Length > 0 ? " \\" : "\\") + flag;
+            }
+            return text;
+        }
     }
 
     public class FolderCollection
@@ -19,24 +36,155 @@ namespace MailBee.ImapMail
         public int Count { get; set; }
     }
 
-    public class Logger
+    // The session log: written to Filename while Enabled, started over when it reaches MaxSize.
+    public class Logger : IProtocolLogger
     {
+        private ProtocolLogger file;
+
         public bool Enabled { get; set; }
         public string Filename { get; set; }
         public long MaxSize { get; set; }
+        public IAuthenticationSecretDetector AuthenticationSecretDetector { get; set; }
+
+        private ProtocolLogger Writer()
+        {
+            if (!Enabled || Filename == null)
+                return null;
+            if (file != null && MaxSize > 0 && file.Stream.Length >= MaxSize)
+            {
+                file.Dispose();
+                file = new ProtocolLogger(Filename, false);
+            }
+            if (file == null)
+                file = new ProtocolLogger(Filename);
+            file.AuthenticationSecretDetector = AuthenticationSecretDetector;
+            return file;
+        }
+
+        public void LogConnect(Uri uri) { Writer()?.LogConnect(uri); }
+        public void LogClient(byte[] buffer, int offset, int count) { Writer()?.LogClient(buffer, offset, count); }
+        public void LogServer(byte[] buffer, int offset, int count) { Writer()?.LogServer(buffer, offset, count); }
+        public void Dispose() { file?.Dispose(); }
     }
 
     public class Imap
     {
+        private readonly MailKit.Net.Imap.ImapClient client;
+
+        public Imap()
+        {
+            client = new MailKit.Net.Imap.ImapClient(Log);
+        }
+
         public Logger Log { get; } = new Logger();
-        public bool IsConnected { get; private set; }
-        public bool Connect(string host, int port) { throw new NotImplementedException(); }
-        public bool Login(string user, string password) { throw new NotImplementedException(); }
-        public bool SelectFolder(string folder) { throw new NotImplementedException(); }
-        public bool UploadMessage(MailBee.Mime.MailMessage message, string folder, string flags, DateTime date) { throw new NotImplementedException(); }
-        public bool Disconnect() { throw new NotImplementedException(); }
-        public FolderCollection DownloadFolders(bool subscribedOnly, string parent, string pattern) { throw new NotImplementedException(); }
-        public bool CreateFolder(string folder) { throw new NotImplementedException(); }
+        public bool IsConnected { get { return client.IsConnected; } }
+
+        public bool Connect(string host, int port)
+        {
+            try
+            {
+                client.Connect(host, port, SecureSocketOptions.Auto);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool Login(string user, string password)
+        {
+            try
+            {
+                client.Authenticate(user, password);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool SelectFolder(string folder)
+        {
+            try
+            {
+                client.GetFolder(folder).Open(FolderAccess.ReadWrite);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool UploadMessage(MailBee.Mime.MailMessage message, string folder, string flags, DateTime date)
+        {
+            try
+            {
+                MessageFlags messageFlags = MessageFlags.None;
+                foreach (string flag in flags.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    messageFlags |= (MessageFlags)Enum.Parse(typeof(MessageFlags), flag.TrimStart('\\'), true);
+                AppendRequest request = new AppendRequest(message.Mime, messageFlags);
+                if (date != DateTime.MinValue)
+                    request.InternalDate = new DateTimeOffset(date);
+                client.GetFolder(folder).Append(request);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool Disconnect()
+        {
+            try
+            {
+                client.Disconnect(true);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        // The folders whose names match the pattern (IMAP LIST wildcards * and %).
+        public FolderCollection DownloadFolders(bool subscribedOnly, string parent, string pattern)
+        {
+            try
+            {
+                FolderNamespace personal = client.PersonalNamespaces[0];
+                string separator = Regex.Escape(personal.DirectorySeparator.ToString());
+                string fullPattern = parent == null ? pattern : parent + personal.DirectorySeparator + pattern;
+                Regex names = new Regex("^" + Regex.Escape(fullPattern).Replace("\\*", ".*").Replace("%", "[^" + separator + "]*") + "$");
+                FolderCollection folders = new FolderCollection();
+                foreach (IMailFolder folder in client.GetFolders(personal, StatusItems.None, subscribedOnly))
+                {
+                    if (names.IsMatch(folder.FullName))
+                        folders.Count++;
+                }
+                return folders;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public bool CreateFolder(string folder)
+        {
+            try
+            {
+                MailKitImap.CreateFolder(client, folder);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
     }
 }
 
@@ -44,7 +192,21 @@ namespace MailBee.Mime
 {
     public class MailMessage
     {
+        internal MimeMessage Mime { get; private set; }
         public DateTime Date { get; private set; }
-        public bool LoadMessage(string path) { throw new NotImplementedException(); }
+
+        public bool LoadMessage(string path)
+        {
+            try
+            {
+                Mime = MimeMessage.Load(path);
+                Date = Mime.Date == DateTimeOffset.MinValue ? DateTime.MinValue : Mime.Date.LocalDateTime;
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
     }
 }

@@ -1,5 +1,10 @@
 // Stand-in for Aspose.Email's IMAP client, handing on to MailKit.
 using System;
+using System.IO;
+using MailKit;
+using MailKit.Security;
+using MimeKit;
+using StandIns;
 
 namespace Aspose.Email.Clients
 {
@@ -18,15 +23,75 @@ namespace Aspose.Email.Clients
 
 namespace Aspose.Email.Clients.Imap
 {
+    // Connects and logs in on the first command; a failed command throws.
     public class ImapClient : IDisposable
     {
-        public ImapClient(string host, int port, string user, string password) { throw new NotImplementedException(); }
-        public SecurityOptions SecurityOptions { get; set; }
-        public int Timeout { get; set; }
-        public void AppendMessage(string folder, MailMessage message) { throw new NotImplementedException(); }
-        public void SelectFolder(string folder) { throw new NotImplementedException(); }
-        public bool ExistFolder(string folder) { throw new NotImplementedException(); }
-        public void CreateFolder(string folder) { throw new NotImplementedException(); }
-        public void Dispose() { }
+        private readonly MailKit.Net.Imap.ImapClient client = new MailKit.Net.Imap.ImapClient();
+        private readonly string host;
+        private readonly int port;
+        private readonly string user;
+        private readonly string password;
+
+        public ImapClient(string host, int port, string user, string password)
+        {
+            this.host = host;
+            this.port = port;
+            this.user = user;
+            this.password = password;
+        }
+
+        public SecurityOptions SecurityOptions { get; set; } = SecurityOptions.Auto;
+
+        public int Timeout
+        {
+            get { return client.Timeout; }
+            set { client.Timeout = value; }
+        }
+
+        private MailKit.Net.Imap.ImapClient Session()
+        {
+            if (!client.IsConnected)
+                client.Connect(host, port, SecurityOptions == SecurityOptions.None ? SecureSocketOptions.None : SecureSocketOptions.Auto);
+            if (!client.IsAuthenticated)
+                client.Authenticate(user, password);
+            return client;
+        }
+
+        public void AppendMessage(string folder, MailMessage message)
+        {
+            string emlPath = Path.GetTempFileName();
+            try
+            {
+                message.Save(emlPath, SaveOptions.DefaultEml);
+                MimeMessage mime = MimeMessage.Load(emlPath);
+                Session().GetFolder(folder).Append(new AppendRequest(mime));
+            }
+            finally
+            {
+                File.Delete(emlPath);
+            }
+        }
+
+        public void SelectFolder(string folder)
+        {
+            Session().GetFolder(folder).Open(FolderAccess.ReadWrite);
+        }
+
+        public bool ExistFolder(string folder)
+        {
+            return MailKitImap.Find(Session(), folder) != null;
+        }
+
+        public void CreateFolder(string folder)
+        {
+            MailKitImap.CreateFolder(Session(), folder);
+        }
+
+        public void Dispose()
+        {
+            if (client.IsConnected)
+                client.Disconnect(true);
+            client.Dispose();
+        }
     }
 }
