@@ -36,7 +36,8 @@ namespace MailBee.ImapMail
         public int Count { get; set; }
     }
 
-    // The session log: written to Filename while Enabled, started over when it reaches MaxSize.
+    // The session log: written to Filename while Enabled, started over when it reaches MaxSize,
+    // closed when the session ends.
     public class Logger : IProtocolLogger
     {
         private ProtocolLogger file;
@@ -64,7 +65,11 @@ namespace MailBee.ImapMail
         public void LogConnect(Uri uri) { Writer()?.LogConnect(uri); }
         public void LogClient(byte[] buffer, int offset, int count) { Writer()?.LogClient(buffer, offset, count); }
         public void LogServer(byte[] buffer, int offset, int count) { Writer()?.LogServer(buffer, offset, count); }
-        public void Dispose() { file?.Dispose(); }
+        public void Dispose()
+        {
+            file?.Dispose();
+            file = null;
+        }
     }
 
     public class Imap
@@ -142,6 +147,7 @@ namespace MailBee.ImapMail
             try
             {
                 client.Disconnect(true);
+                Log.Dispose();
                 return true;
             }
             catch
