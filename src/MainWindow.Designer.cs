@@ -263,6 +263,7 @@ namespace PSTConverterWizard
             this.imapProviderComboBox.SetBounds(105, 234, 150, 22);
             this.imapProviderComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             this.imapProviderComboBox.Items.AddRange(new object[] { "Aspose IMAP", "MailBee IMAP" });
+            this.imapProviderComboBox.SelectedIndex = 0;
             this.useChilkatCheckBox.SetBounds(265, 234, 140, 22);
             this.useChilkatCheckBox.Text = "Use Chilkat IMAP";
             this.loggingCheckBox.SetBounds(412, 234, 140, 22);

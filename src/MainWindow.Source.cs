@@ -33,7 +33,7 @@ namespace PSTConverterWizard
             {
                 foreach (string file in Directory.GetFiles(folder))
                 {
-                    if (IsMailFile(file))
+                    if (Array.IndexOf(new[] { ".dbx", ".mbox", ".mbx" }, Path.GetExtension(file).ToLowerInvariant()) != -1)
                         files.Add(file);
                 }
             }
@@ -53,14 +53,6 @@ namespace PSTConverterWizard
                 if (files.Count > 0)
                     AddRootNode();
             });
-        }
-
-        private static bool IsMailFile(string path)
-        {
-            byte[] start = new byte[5];
-            using (FileStream stream = File.OpenRead(path))
-                stream.Read(start, 0, start.Length);
-            return BitConverter.ToInt32(start, 0) == unchecked((int)0xFE12ADCF) || Encoding.ASCII.GetString(start) == "From ";
         }
 
         private void OnFillTreeCompleted(object sender, RunWorkerCompletedEventArgs e)

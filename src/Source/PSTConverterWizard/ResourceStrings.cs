@@ -186,7 +186,7 @@ namespace PstReader
             { 34149, ">" },
             { 34152, "Choose a target mailbox for at least one source file." },
             { 34446, "\n " },
-            { 36629, "\nTo: " },
+            { 36629, "To: " },
             { 36660, "\n\t" },
             { 36683, "\"" },
             { 36704, "\r" },
