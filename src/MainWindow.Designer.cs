@@ -279,6 +279,7 @@ namespace PSTConverterWizard
             this.encodingComboBox.SetBounds(215, 298, 120, 22);
             this.encodingComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             this.encodingComboBox.Items.AddRange(new object[] { "1 MB", "1 GB", "2 GB", "5 GB", "10 GB" });
+            this.encodingComboBox.SelectedIndex = 0;
             this.encodingComboBox.Enabled = false;
             this.encodingComboBox.SelectedIndexChanged += new System.EventHandler(this.OnSourceFormatChanged);
             this.targetPage.Controls.AddRange(new Control[] { this.targetLabel, this.targetComboBox, this.folderLabel, this.destinationTextBox, this.browseButton,

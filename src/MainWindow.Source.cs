@@ -46,6 +46,11 @@ namespace PSTConverterWizard
                 srcMboxFiles.Add(file.Replace('/', '\\'));
                 AddPathToTree(rootNode, file.Replace('\\', '/'));
             }
+            foreach (TreeNode topNode in rootNode.Nodes)
+            {
+                if (topNode.Text.Length == 0)
+                    topNode.Text = "/";
+            }
             RunOnUiThread(delegate
             {
                 folderTree.Nodes.Clear();
