@@ -405,7 +405,7 @@ namespace PSTConverterWizard
                                         }
                                     }
                                     stamper.Close();
-                                    if (File.Exists(stampedPath) && convertedMessage.Attachments.Count > 0)
+                                    if (File.Exists(stampedPath))
                                     {
                                         if (File.Exists(pdfSourcePath))
                                         {
