@@ -681,6 +681,7 @@ namespace PSTConverterWizard
                                             catch
                                             {
                                             }
+                                            exportedCount++;
                                         }
                                         else
                                         {

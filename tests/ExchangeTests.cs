@@ -50,9 +50,13 @@ namespace PSTConverterWizard.Tests
         {
             using (Wizard wizard = Exchange(false, "Inbox.dbx"))
             {
+                wizard.Get<List<string>>("srcMboxFiles")[0] = ConvertTests.ThreeMessageDbx(Wizard.NewFolder()).Replace('/', '\\');
+                string report = wizard.Get<string>("strInstallationPath") + ResourceStrings.GetString(3218);
+                File.Delete(report);
                 wizard.Call("ConnectMailboxes");
                 WaitForRun(wizard);
                 Assert.Equal(3, Messages("admin@example.com", "Inbox.dbx"));
+                Assert.Contains("Exported: 3/3", File.ReadAllText(report));
                 Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23736), wizard.Messages);
             }
         }
