@@ -127,7 +127,7 @@ namespace PSTConverterWizard
 
         private void UpdateProgress(int processed)
         {
-            statusText = currentFileName + ResourceStrings.GetString(14993) + processed.ToString();
+            statusText = folderDisplayName + ResourceStrings.GetString(14993) + processed.ToString();
             RunOnUiThread(delegate { statusLabel.Text = statusText; });
         }
 

@@ -18,5 +18,20 @@ namespace PSTConverterWizard.Tests
                 Assert.True(size.Enabled);
             }
         }
+
+        [Fact]
+        public void ChoosingTheSourceFormatEnablesItAndRelabelsTheSourcePage()
+        {
+            using (Wizard wizard = new Wizard())
+            {
+                ComboBox format = wizard.Get<ComboBox>("formatComboBox");
+                wizard.Get<CheckBox>("enableFormatCheck").Checked = true;
+                Assert.True(format.Enabled);
+                format.SelectedIndex = 2;
+                Assert.Equal(2, wizard.Get<int>("formatIndex"));
+                Assert.Equal(PstReader.ResourceStrings.GetString(24364), wizard.Get<Label>("descriptionLabel").Text);
+                Assert.Equal(PstReader.ResourceStrings.GetString(24486), wizard.Get<GroupBox>("scanGroupBox").Text);
+            }
+        }
     }
 }
