@@ -75,13 +75,19 @@ namespace PSTConverterWizard
             if (srcMboxFiles.Count == 0 || destination.Length == 0)
                 return;
             int savingType = targetSavingTypes[operationMode];
+            StartRunThread(() => ConvertFiles(savingType, destination));
+        }
+
+        // Shows the progress and runs the conversion or migration off the UI thread.
+        private void StartRunThread(ThreadStart run)
+        {
             nextButton.Enabled = false;
             progressBar.Style = ProgressBarStyle.Marquee;
             progressBar.Visible = true;
             statusLabel.Visible = true;
-            Thread conversionThread = new Thread(() => ConvertFiles(savingType, destination));
-            conversionThread.IsBackground = true;
-            conversionThread.Start();
+            Thread runThread = new Thread(run);
+            runThread.IsBackground = true;
+            runThread.Start();
         }
 
         private void ConvertFiles(int savingType, string destination)

@@ -67,28 +67,16 @@ namespace PSTConverterWizard
 
         private void StartConversion()
         {
-            nextButton.Enabled = false;
-            progressBar.Style = ProgressBarStyle.Marquee;
-            progressBar.Visible = true;
-            statusLabel.Visible = true;
             if (string.IsNullOrEmpty(outputFolder))
                 outputFolder = exportRootPath;
-            Thread migrationThread = new Thread(ConvertMailboxes);
-            migrationThread.IsBackground = true;
-            migrationThread.Start();
+            StartRunThread(ConvertMailboxes);
         }
 
         private void StartServerMigration()
         {
-            nextButton.Enabled = false;
-            progressBar.Style = ProgressBarStyle.Marquee;
-            progressBar.Visible = true;
-            statusLabel.Visible = true;
             if (string.IsNullOrEmpty(outputFolder))
                 outputFolder = exportRootPath;
-            Thread migrationThread = new Thread(ExportToExchange);
-            migrationThread.IsBackground = true;
-            migrationThread.Start();
+            StartRunThread(ExportToExchange);
         }
 
         private void Close_Wizard_Migrator()

@@ -21,13 +21,7 @@ namespace PSTConverterWizard
             loggingEnabled = loggingCheckBox.Checked;
             if (srcMboxFiles.Count == 0)
                 return;
-            nextButton.Enabled = false;
-            progressBar.Style = ProgressBarStyle.Marquee;
-            progressBar.Visible = true;
-            statusLabel.Visible = true;
-            Thread uploadThread = new Thread(SyncMailboxesViaImap);
-            uploadThread.IsBackground = true;
-            uploadThread.Start();
+            StartRunThread(SyncMailboxesViaImap);
         }
 
         private void RecordCreatedFolder(string folder)

@@ -18,67 +18,27 @@ namespace Chilkat
 
         public bool Connect(string host)
         {
-            try
-            {
-                client.Connect(host, Port, SecureSocketOptions.Auto);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.Connect(host, Port, SecureSocketOptions.Auto));
         }
 
         public bool Login(string user, string password)
         {
-            try
-            {
-                client.Authenticate(user, password);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.Authenticate(user, password));
         }
 
         public bool CreateMailbox(string mailbox)
         {
-            try
-            {
-                MailKitImap.CreateFolder(client, mailbox);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => MailKitImap.CreateFolder(client, mailbox));
         }
 
         public bool Disconnect()
         {
-            try
-            {
-                client.Disconnect(true);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.Disconnect(true));
         }
 
         public bool AppendMail(string mailbox, Email email)
         {
-            try
-            {
-                client.GetFolder(mailbox).Append(new AppendRequest(email.Mime));
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.GetFolder(mailbox).Append(new AppendRequest(email.Mime)));
         }
     }
 
@@ -88,15 +48,7 @@ namespace Chilkat
 
         public bool LoadEml(string path)
         {
-            try
-            {
-                Mime = MimeMessage.Load(path);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => Mime = MimeMessage.Load(path));
         }
     }
 }

@@ -86,46 +86,22 @@ namespace MailBee.ImapMail
 
         public bool Connect(string host, int port)
         {
-            try
-            {
-                client.Connect(host, port, SecureSocketOptions.Auto);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.Connect(host, port, SecureSocketOptions.Auto));
         }
 
         public bool Login(string user, string password)
         {
-            try
-            {
-                client.Authenticate(user, password);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.Authenticate(user, password));
         }
 
         public bool SelectFolder(string folder)
         {
-            try
-            {
-                client.GetFolder(folder).Open(FolderAccess.ReadWrite);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => client.GetFolder(folder).Open(FolderAccess.ReadWrite));
         }
 
         public bool UploadMessage(MailBee.Mime.MailMessage message, string folder, string flags, DateTime date)
         {
-            try
+            return MailKitImap.Succeeds(() =>
             {
                 MessageFlags messageFlags = MessageFlags.None;
                 foreach (string flag in flags.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
@@ -134,26 +110,16 @@ namespace MailBee.ImapMail
                 if (date != DateTime.MinValue)
                     request.InternalDate = new DateTimeOffset(date);
                 client.GetFolder(folder).Append(request);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            });
         }
 
         public bool Disconnect()
         {
-            try
+            return MailKitImap.Succeeds(() =>
             {
                 client.Disconnect(true);
                 Log.Dispose();
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            });
         }
 
         // The folders whose names match the pattern (IMAP LIST wildcards * and %).
@@ -181,15 +147,7 @@ namespace MailBee.ImapMail
 
         public bool CreateFolder(string folder)
         {
-            try
-            {
-                MailKitImap.CreateFolder(client, folder);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            return MailKitImap.Succeeds(() => MailKitImap.CreateFolder(client, folder));
         }
     }
 }
@@ -203,16 +161,11 @@ namespace MailBee.Mime
 
         public bool LoadMessage(string path)
         {
-            try
+            return MailKitImap.Succeeds(() =>
             {
                 Mime = MimeMessage.Load(path);
                 Date = Mime.Date == DateTimeOffset.MinValue ? DateTime.MinValue : Mime.Date.LocalDateTime;
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
+            });
         }
     }
 }

@@ -1,5 +1,6 @@
 // Shared by the IMAP stand-ins (Aspose.Email's ImapClient, MailBee's Imap, Chilkat's Imap): folder
 // paths written with the server's separator, looked up and created through MailKit.
+using System;
 using MailKit;
 using MailKit.Net.Imap;
 
@@ -7,6 +8,20 @@ namespace StandIns
 {
     internal static class MailKitImap
     {
+        // Runs a call of a stand-in whose methods answer false on failure.
+        public static bool Succeeds(Action action)
+        {
+            try
+            {
+                action();
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
         public static IMailFolder Find(ImapClient client, string path)
         {
             try
