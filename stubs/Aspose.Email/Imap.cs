@@ -1,9 +1,7 @@
 // Stand-in for Aspose.Email's IMAP client, handing on to MailKit.
 using System;
-using System.IO;
 using MailKit;
 using MailKit.Security;
-using MimeKit;
 using StandIns;
 
 namespace Aspose.Email.Clients
@@ -59,17 +57,7 @@ namespace Aspose.Email.Clients.Imap
 
         public void AppendMessage(string folder, MailMessage message)
         {
-            string emlPath = Path.GetTempFileName();
-            try
-            {
-                message.Save(emlPath, SaveOptions.DefaultEml);
-                MimeMessage mime = MimeMessage.Load(emlPath);
-                Session().GetFolder(folder).Append(new AppendRequest(mime));
-            }
-            finally
-            {
-                File.Delete(emlPath);
-            }
+            Session().GetFolder(folder).Append(new AppendRequest(message.ToMime()));
         }
 
         public void SelectFolder(string folder)

@@ -35,19 +35,10 @@ namespace Aspose.Email.Storage.Pst
 
         public void AddMessage(MapiMessage message)
         {
-            string emlPath = Path.GetTempFileName();
-            try
-            {
-                message.ToMailMessage(new MailConversionOptions()).Save(emlPath, SaveOptions.DefaultEml);
-                messageCount++;
-                using (Stream entry = archive.CreateEntry(name + messageCount + ".eml").Open())
-                using (FileStream eml = File.OpenRead(emlPath))
-                    eml.CopyTo(entry);
-            }
-            finally
-            {
-                File.Delete(emlPath);
-            }
+            MimeKit.MimeMessage mime = message.ToMailMessage(new MailConversionOptions()).ToMime();
+            messageCount++;
+            using (Stream entry = archive.CreateEntry(name + messageCount + ".eml").Open())
+                mime.WriteTo(entry);
         }
     }
 
