@@ -198,8 +198,10 @@ service anvil {{
             using (Wizard wizard = Target(DovecotServer.Password))
             {
                 wizard.Get<CheckBox>("useChilkatCheckBox").Checked = true;
+                wizard.Get<Button>("nextButton").Enabled = wizard.Get<Button>("convertButton").Enabled = false;
                 wizard.Call("SyncMailboxesViaImap");
                 Assert.Equal(new[] { PstReader.ResourceStrings.GetString(19586) }, wizard.Messages);
+                Assert.True(wizard.Get<Button>("nextButton").Enabled && wizard.Get<Button>("convertButton").Enabled);
                 Chilkat.Imap imap = new Chilkat.Imap { Port = server.Port };
                 Assert.True(imap.Connect("127.0.0.1") && imap.Login(DovecotServer.User, DovecotServer.Password) && imap.CreateMailbox("Chilkat/Inbox.dbx"));
                 string source = wizard.Get<List<string>>("srcMboxFiles")[0];

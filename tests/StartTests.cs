@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -31,6 +33,16 @@ namespace PSTConverterWizard.Tests
                 Assert.Equal(2, wizard.Get<int>("formatIndex"));
                 Assert.Equal(PstReader.ResourceStrings.GetString(24364), wizard.Get<Label>("descriptionLabel").Text);
                 Assert.Equal(PstReader.ResourceStrings.GetString(24486), wizard.Get<GroupBox>("scanGroupBox").Text);
+            }
+        }
+
+        [Fact]
+        public void ClickingHelpHandsTheHelpDocumentToTheOpener()
+        {
+            using (Wizard wizard = new Wizard())
+            {
+                LinkLabel help = wizard.Get<LinkLabel>("helpLink");
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(help, new object[] { EventArgs.Empty });
             }
         }
     }

@@ -22,6 +22,7 @@ namespace PSTConverterWizard
                                 {
                                     messageBoxButtons = System.Windows.Forms.MessageBoxButtons.OK;
                                     System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(19586), applicationTitle, messageBoxButtons, System.Windows.Forms.MessageBoxIcon.Hand);
+                                    RestoreControls();
                                     return;
                                 }
                             }
@@ -29,6 +30,7 @@ namespace PSTConverterWizard
                             {
                                 messageBoxButtons = System.Windows.Forms.MessageBoxButtons.OK;
                                 System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(19586), applicationTitle, messageBoxButtons, System.Windows.Forms.MessageBoxIcon.Hand);
+                                RestoreControls();
                                 return;
                             }
                             imap.Ssl = true;

@@ -138,7 +138,7 @@ namespace PSTConverterWizard
 
         private void OpenHelpLink(object sender, EventArgs e)
         {
-            System.Diagnostics.Process helpPage = System.Diagnostics.Process.Start(ResourceStrings.GetString(34064));
+            System.Diagnostics.Process helpPage = System.Diagnostics.Process.Start(ResourceStrings.GetString(22513), ResourceStrings.GetString(34064));
         }
 
         private void OnPageShown(object sender, EventArgs e)
