@@ -126,6 +126,11 @@ namespace PSTConverterWizard
             }
             catch (Exception ex)
             {
+                if (personalStorage != null)
+                {
+                    personalStorage.Dispose();
+                    personalStorage = null;
+                }
                 MessageBox.Show(ex.Message);
                 RestoreControls();
             }

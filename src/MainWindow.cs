@@ -578,7 +578,7 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    string attachmentPath = notesTempFolder + attachment.Name.Replace(ResourceStrings.GetString(30219), "");
+                                                    string attachmentPath = notesTempFolder + attachment.Name.Substring(attachment.Name.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(ResourceStrings.GetString(30219), "");
                                                     attachment.Save(attachmentPath);
                                                     attachmentItem.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", attachmentPath, ResourceStrings.GetString(31741));
                                                     File.Delete(attachmentPath);
@@ -822,8 +822,8 @@ namespace PSTConverterWizard
                                         catch
                                         {
                                         }
+                                        exportedCount++;
                                     }
-                                    exportedCount++;
                                 }
                                 catch
                                 {
@@ -1301,7 +1301,8 @@ namespace PSTConverterWizard
 
         private static string GetAttachmentName(MapiAttachment attachment)
         {
-            return attachment.LongFileName ?? attachment.DisplayName ?? attachment.FileName ?? string.Empty;
+            string name = attachment.LongFileName ?? attachment.DisplayName ?? attachment.FileName ?? string.Empty;
+            return name.Substring(name.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }
 
         private string GetAvailableFilePath(string folderPath, string baseName, int index, string extension)

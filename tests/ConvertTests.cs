@@ -11,14 +11,14 @@ namespace PSTConverterWizard.Tests
     {
         private static readonly string Filler = "\r\n" + string.Concat(Enumerable.Repeat("A line of text to fill the message.\r\n", 20));
 
-        // A DBX file of three messages: one with an attachment, a meeting request and a contact card.
+        // A DBX file of three messages: one with an attachment named with the sender's folder, a meeting request and a contact card.
         public static string ThreeMessageDbx(string folder)
         {
             string path = Path.Combine(folder, "Inbox.dbx");
             Dbx.Write(path,
                 Dbx.Message("Quarterly report", "alice@example.org", "bob@example.org", "Content-Type: multipart/mixed; boundary=\"b1\"\r\n",
                     "\r\n--b1\r\nContent-Type: text/plain\r\n\r\nThe report is attached." + Filler
-                    + "--b1\r\nContent-Type: text/plain; name=\"report.txt\"\r\nContent-Disposition: attachment; filename=\"report.txt\"\r\n\r\nreport body\r\n--b1--\r\n"),
+                    + "--b1\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"C:\\\\Reports\\\\report.txt\"\r\n\r\nreport body\r\n--b1--\r\n"),
                 Dbx.Message("Team meeting", "carol@example.org", "dave@example.org", "Content-Type: multipart/mixed; boundary=\"b2\"\r\n",
                     "\r\n--b2\r\nContent-Type: text/plain\r\n\r\nPlease come." + Filler
                     + "--b2\r\nContent-Type: text/calendar; method=REQUEST\r\n\r\nBEGIN:VCALENDAR\r\nVERSION:2.0\r\nMETHOD:REQUEST\r\nBEGIN:VEVENT\r\n"
@@ -56,7 +56,7 @@ namespace PSTConverterWizard.Tests
                 Assert.Equal(new[] { "Contact card.eml", "Quarterly report.eml", "Team meeting.eml" }, emls.Select(Path.GetFileName));
                 MimeMessage withAttachment = MimeMessage.Load(emls[1]);
                 Assert.Equal("bob@example.org", withAttachment.To.Mailboxes.Single().Address);
-                Assert.Equal("report.txt", withAttachment.Attachments.Single().ContentDisposition.FileName);
+                Assert.Equal("C:\\Reports\\report.txt", withAttachment.Attachments.Single().ContentDisposition.FileName);
                 Assert.Empty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(folder), "notes.dbx")));
                 string log = File.ReadAllText(report);
                 Assert.Contains(PstReader.ResourceStrings.GetString(32322) + source.Replace('/', '\\'), log);
@@ -65,7 +65,9 @@ namespace PSTConverterWizard.Tests
 
                 Assert.Equal(3, Directory.GetFiles(Convert(wizard, 3, source), "*.emlx").Length);
                 Assert.Equal(3, Directory.GetFiles(Convert(wizard, 1, source), "*.msg").Length);
-                string html = File.ReadAllText(Path.Combine(Convert(wizard, 11, source), "Quarterly report.html"));
+                string htmlFolder = Convert(wizard, 11, source);
+                Assert.Equal("report body", File.ReadAllText(Path.Combine(htmlFolder, "Attach", "report.txt")).Trim());
+                string html = File.ReadAllText(Path.Combine(htmlFolder, "Quarterly report.html"));
                 Assert.Contains("Subject: Quarterly report", html);
                 Assert.Contains("<a href=\"Attach/report.txt\">report.txt</a>", html);
                 Assert.Equal("Team meeting", MimeMessage.Load(Path.Combine(Convert(wizard, 7, source), "Team meeting.mht")).Subject);

@@ -63,7 +63,10 @@ namespace PSTConverterWizard.Tests
             string source = ConvertTests.ThreeMessageDbx(Wizard.NewFolder());
             using (Wizard wizard = new Wizard())
             {
-                byte[] page = File.ReadAllBytes(Path.Combine(ConvertTests.Convert(wizard, 6, source), "Team meeting.tif"));
+                string pages = ConvertTests.Convert(wizard, 6, source);
+                Assert.True(File.Exists(Path.Combine(pages, "Quarterly report.tif")));
+                Assert.True(File.Exists(Path.Combine(pages, "Attachment", "report.txt")));
+                byte[] page = File.ReadAllBytes(Path.Combine(pages, "Team meeting.tif"));
                 Assert.Equal(new byte[] { 0x49, 0x49, 0x2A, 0 }, new[] { page[0], page[1], page[2], page[3] });
                 string document = File.ReadAllText(Path.Combine(ConvertTests.Convert(wizard, 14, source), "Message_1.txt"));
                 Assert.Contains("From: alice@example.org", document);

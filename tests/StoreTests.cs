@@ -26,7 +26,7 @@ namespace PSTConverterWizard.Tests
                 Dictionary<string, string> entries = Entries(Directory.GetFiles(destination, "*.pst").Single());
                 Assert.Equal(new[] { "Inbox.dbx/", "Inbox.dbx/1.eml", "Inbox.dbx/2.eml", "Inbox.dbx/3.eml" }, entries.Keys.OrderBy(key => key));
                 Assert.Contains("Subject: Quarterly report", entries["Inbox.dbx/1.eml"]);
-                Assert.Contains("filename=\"report.txt\"", entries["Inbox.dbx/1.eml"]);
+                Assert.Contains("filename=\"C:\\\\Reports\\\\report.txt\"", entries["Inbox.dbx/1.eml"]);
                 Assert.Contains("Subject: Contact card", entries["Inbox.dbx/3.eml"]);
             }
         }

@@ -145,7 +145,7 @@ namespace PSTConverterWizard.Tests
             writer.Write(value);
         }
 
-        // A message of more than one 512-byte block, as the reader keeps.
+        // A message of more than one 512-byte block.
         public static string Message(string subject, string from, string to, string extraHeaders = "", string body = null)
         {
             return "From: " + from + "\r\nTo: " + to + "\r\nSubject: " + subject + "\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n"

@@ -224,7 +224,7 @@ namespace PSTConverterWizard
                             }
                         }
 
-                        strFilePath = strFolderPath + "\\" + strAttachmentFileName;
+                        strFilePath = strFolderPath + "\\" + strAttachmentFileName.Substring(strAttachmentFileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                         if (!File.Exists(strFilePath))
                         {
                             attachmentItem.Save(strFilePath);

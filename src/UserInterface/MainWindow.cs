@@ -151,6 +151,7 @@ namespace PSTConverterWizard
                                     length = 1000;
                                 }
                                 buffer = binaryReader.ReadBytes(length);
+                                fileStream.Seek(position, SeekOrigin.Begin);
                                 lastPosition = position;
                                 if (buffer != null)
                                 {
@@ -211,6 +212,11 @@ namespace PSTConverterWizard
                                         {
                                             fileStream.Close();
                                             mboxReader.Dispose();
+                                            this.RestoreScanControls();
+                                            if (!checkOnly)
+                                            {
+                                                this.nodeCache.Remove(node);
+                                            }
                                             return false;
                                         }
                                     }
@@ -230,6 +236,7 @@ namespace PSTConverterWizard
                             }
                             catch
                             {
+                                mailMessage = null;
                             }
                         }
                         this.RestoreScanControls();

@@ -65,6 +65,7 @@ namespace PstReader
           }
           catch
           {
+            offset += 12;
             continue;
           }
         }
@@ -199,7 +200,7 @@ namespace PstReader
         }
         while (remaining > 0);
         int next = this.ReadInt32(header, 12);
-        if (next > lastOffset && next != 0)
+        if (next > lastOffset || next == 0)
           lastOffset = position;
         offset = next;
       }
