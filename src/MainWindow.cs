@@ -898,7 +898,7 @@ namespace PSTConverterWizard
                                     }
                                     while (true)
                                     {
-                                        bool uploaded = true;
+                                        bool uploaded = false;
                                         try
                                         {
                                             if (withinLimit)
@@ -976,8 +976,8 @@ namespace PSTConverterWizard
                                             if (withinLimit)
                                             {
                                                 clientImapTarget.AppendMessage(folderPath, mail);
+                                                exportedCount++;
                                             }
-                                            exportedCount++;
                                             break;
                                         }
                                         catch
@@ -1035,7 +1035,7 @@ namespace PSTConverterWizard
                                     }
                                     while (true)
                                     {
-                                        bool uploaded = true;
+                                        bool uploaded = false;
                                         try
                                         {
                                             if (withinLimit)

@@ -58,6 +58,12 @@ namespace PSTConverterWizard.Tests
                 Assert.Equal(3, Messages("admin@example.com", "Inbox.dbx"));
                 Assert.Contains("Exported: 3/3", File.ReadAllText(report));
                 Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23736), wizard.Messages);
+                // Again, into the folder that the first run made.
+                wizard.Messages.Clear();
+                wizard.Call("ConnectMailboxes");
+                WaitForRun(wizard);
+                Assert.Equal(6, Messages("admin@example.com", "Inbox.dbx"));
+                Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23736), wizard.Messages);
             }
         }
 
@@ -97,6 +103,32 @@ namespace PSTConverterWizard.Tests
                 wizard.Call("ConvertMailboxes");
                 Assert.Equal(3, Messages("user@example.com", Path.Combine("Imported", "Inbox.dbx")));
                 Assert.Contains(ResourceStrings.GetString(21988) + ResourceStrings.GetString(23980) + "Imported", wizard.Messages);
+                wizard.Call("ConvertMailboxes");
+                Assert.Equal(6, Messages("user@example.com", Path.Combine("Imported", "Inbox.dbx")));
+
+                // A mailbox chosen for the file that can't be impersonated: the file is left out.
+                wizard.Get<CheckBox>("impersonateCheckBox").Checked = true;
+                wizard.Get<List<string>>("mailboxKeys").Add("Inbox.dbx");
+                wizard.Get<List<string>>("cellValues").Add("nobody@example.com");
+                wizard.Call("ConvertMailboxes");
+                Assert.False(Directory.Exists(Path.Combine(EWSClient.StoreFolder, "nobody@example.com")));
+                Assert.Equal(6, Messages("user@example.com", Path.Combine("Imported", "Inbox.dbx")));
+            }
+        }
+
+        [Fact]
+        public void FailedOffice365SignInEndsInTheConnectMessageWhateverClientAnEarlierConnectLeft()
+        {
+            using (Wizard wizard = Exchange(false, "Inbox.dbx"))
+            {
+                wizard.Window.Client = EWSClient.GetEWSClient("https://127.0.0.1/EWS/Exchange.asmx", "admin@example.com", "secret");
+                wizard.ChooseTarget(24);
+                wizard.Call("ConnectMailboxes");
+                DateTime end = DateTime.Now.AddSeconds(30);
+                while (wizard.Messages.Count == 0 && DateTime.Now < end)
+                    Application.DoEvents();
+                Assert.Equal(new[] { ResourceStrings.GetString(42326) }, wizard.Messages);
+                Assert.Equal(0, Messages("admin@example.com", "Inbox.dbx"));
             }
         }
 

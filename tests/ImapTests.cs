@@ -134,12 +134,12 @@ service anvil {{
             this.server = server;
         }
 
-        // An IMAP target with a DBX file of three messages, "Inbox.dbx", as its source.
-        private Wizard Target(string password)
+        // An IMAP target with a DBX file, "Inbox.dbx", of the messages (else three) as its source.
+        private Wizard Target(string password, params string[] messages)
         {
             Wizard wizard = new Wizard();
             string source = Path.Combine(Wizard.NewFolder(), "Inbox.dbx");
-            Dbx.Write(source, Sent.Select(subject => Dbx.Message(subject, "a@example.test", "b@example.test")).ToArray());
+            Dbx.Write(source, messages.Length > 0 ? messages : Sent.Select(subject => Dbx.Message(subject, "a@example.test", "b@example.test")).ToArray());
             wizard.ChooseTarget(21);
             wizard.Get<List<string>>("srcMboxFiles").Add(source.Replace('/', '\\'));
             wizard.Set("serverHost", "127.0.0.1");
@@ -179,17 +179,35 @@ service anvil {{
         }
 
         [Fact]
-        public void WrongPasswordEndsInTheUploadFailureMessage()
+        public void WrongPasswordEndsTheRunWithTheLoginFailure()
         {
-            using (Wizard wizard = Target("wrong"))
-            {
-                wizard.Answer = DialogResult.Abort;
-                wizard.Set("imapProvider", 0);
-                wizard.Get<TextBox>("destinationTextBox").Text = "Wrong";
-                wizard.Call("SyncMailboxesViaImap");
-                Assert.Equal(PstReader.ResourceStrings.GetString(32114), wizard.Messages[0]);
-                Assert.StartsWith(PstReader.ResourceStrings.GetString(21949), wizard.Messages[1]);
-            }
+            foreach (int provider in new[] { 0, 1 })
+                using (Wizard wizard = Target("wrong"))
+                {
+                    wizard.Answer = DialogResult.Abort;
+                    wizard.Set("imapProvider", provider);
+                    wizard.Get<TextBox>("destinationTextBox").Text = "Wrong";
+                    wizard.Call("SyncMailboxesViaImap");
+                    Assert.Equal(new[] { provider == 0 ? "Authentication failed." : PstReader.ResourceStrings.GetString(18856) }, wizard.Messages);
+                }
+        }
+
+        [Fact]
+        public void MessagesPastTheSizeLimitAreNotCountedAsUploaded()
+        {
+            string big = "Content-Type: text/plain\r\n\r\n" + string.Concat(Enumerable.Repeat(new string('x', 98) + "\r\n", 280000));
+            foreach (int provider in new[] { 0, 1 })
+                using (Wizard wizard = Target(DovecotServer.Password, Dbx.Message("Small", "a@example.test", "b@example.test"), Dbx.Message("Big", "a@example.test", "b@example.test", "", big)))
+                {
+                    string installation = Wizard.NewFolder() + "/";
+                    wizard.Set("strInstallationPath", installation);
+                    wizard.Answer = DialogResult.Ignore;
+                    wizard.Set("imapProvider", provider);
+                    wizard.Get<TextBox>("destinationTextBox").Text = "Limit" + provider;
+                    wizard.Call("SyncMailboxesViaImap");
+                    Assert.Equal(new[] { "Small" }, server.Subjects("Limit" + provider + "/Inbox.dbx"));
+                    Assert.Contains("Exported: 1/2", File.ReadAllText(installation + PstReader.ResourceStrings.GetString(3218)));
+                }
         }
 
         [Fact]

@@ -124,11 +124,13 @@ namespace PSTConverterWizard
                                 }
                                 catch (Exception)
                                 {
+                                    throw;
                                 }
                                 mailboxInfo = Client.GetMailboxInfo(strUserEmail);
                             }
                             catch
                             {
+                                return;
                             }
                         }
                     }

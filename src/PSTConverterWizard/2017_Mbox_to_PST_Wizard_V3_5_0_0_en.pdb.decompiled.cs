@@ -44,6 +44,7 @@ namespace PSTConverterWizard
                                 {
                                     if (exchangeMode)
                                     {
+                                        imap.Disconnect();
                                         break;
                                     }
                                     string fileName = string.Empty;
@@ -105,10 +106,18 @@ namespace PSTConverterWizard
                                         {
                                             System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(21218), applicationTitle, messageBoxButtons, System.Windows.Forms.MessageBoxIcon.Exclamation);
                                         }
+                                        imap.Disconnect();
                                         RestoreControls();
                                         return;
                                     }
                                 }
+                            }
+                            if (!connected || !success)
+                            {
+                                imap.Disconnect();
+                                System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(18856), applicationTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                                RestoreControls();
+                                return;
                             }
                         }
                         else
@@ -148,8 +157,12 @@ namespace PSTConverterWizard
                                         imapClient.CreateFolder(targetFolder);
                                     }
                                 }
-                                catch
+                                catch (System.Exception ex)
                                 {
+                                    imapClient.Dispose();
+                                    System.Windows.Forms.MessageBox.Show(ex.Message);
+                                    RestoreControls();
+                                    return;
                                 }
                                 aspOseImapClient = imapClient;
                             }
@@ -196,6 +209,12 @@ namespace PSTConverterWizard
                                 }
                                 catch
                                 {
+                                }
+                                if (mailBeeImap != mailBee)
+                                {
+                                    System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(18856), applicationTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                                    RestoreControls();
+                                    return;
                                 }
                             }
                             currentMboxPath = srcMboxFiles[fileIndex].ToString();
@@ -352,7 +371,11 @@ namespace PSTConverterWizard
                             }
                             else
                             {
-                                folderInfo = client.CreateFolder(rootUri, targetFolder);
+                                client.FolderExists(rootUri, targetFolder, out folderInfo);
+                                if (folderInfo == null)
+                                {
+                                    folderInfo = client.CreateFolder(rootUri, targetFolder);
+                                }
                             }
                         }
                         else if (impersonateCheckBox.Checked)
@@ -449,6 +472,7 @@ namespace PSTConverterWizard
                             }
                             catch
                             {
+                                continue;
                             }
                         }
                         currentMboxPath = srcMboxFiles[fileIndex].ToString();

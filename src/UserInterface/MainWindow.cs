@@ -504,14 +504,11 @@ namespace PSTConverterWizard
                             }
                             catch
                             {
-                                if (this.owner.Client == null)
-                                {
-                                    message = ResourceStrings.GetString(42326);
-                                    buttons = MessageBoxButtons.OK;
-                                    MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
-                                    this.owner.RestoreScanControls();
-                                    finished = true;
-                                }
+                                message = ResourceStrings.GetString(42326);
+                                buttons = MessageBoxButtons.OK;
+                                MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                                this.owner.RestoreScanControls();
+                                finished = true;
                             }
 
                             if (!finished)

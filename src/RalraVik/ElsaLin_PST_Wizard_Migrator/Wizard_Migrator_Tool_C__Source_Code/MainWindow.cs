@@ -56,7 +56,9 @@ namespace PSTConverterWizard
                             }
                             else
                             {
-                                folderInfo = Client.CreateFolder(mailboxInfo.RootUri, strNewInbox);
+                                Client.FolderExists(mailboxInfo.RootUri, strNewInbox, out folderInfo);
+                                if (folderInfo == null)
+                                    folderInfo = Client.CreateFolder(mailboxInfo.RootUri, strNewInbox);
                             }
                         }
                         else
@@ -103,6 +105,7 @@ namespace PSTConverterWizard
 											}
 											catch (System.Exception ex)
 											{
+												throw;
 											}
 											
 
@@ -192,6 +195,7 @@ namespace PSTConverterWizard
 								}
 								catch
 								{
+									continue;
 								}
 							}
 						}
