@@ -578,7 +578,7 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    string attachmentPath = notesTempFolder + attachment.Name.Substring(attachment.Name.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(ResourceStrings.GetString(30219), "");
+                                                    string attachmentPath = notesTempFolder + WithoutFolders(attachment.Name).Replace(ResourceStrings.GetString(30219), "");
                                                     attachment.Save(attachmentPath);
                                                     attachmentItem.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", attachmentPath, ResourceStrings.GetString(31741));
                                                     File.Delete(attachmentPath);
@@ -1301,7 +1301,12 @@ namespace PSTConverterWizard
 
         private static string GetAttachmentName(MapiAttachment attachment)
         {
-            string name = attachment.LongFileName ?? attachment.DisplayName ?? attachment.FileName ?? string.Empty;
+            return WithoutFolders(attachment.LongFileName ?? attachment.DisplayName ?? attachment.FileName ?? string.Empty);
+        }
+
+        // A name sent with a message, less any folders before it, so that it stays in the folder it is saved into.
+        private static string WithoutFolders(string name)
+        {
             return name.Substring(name.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }
 

@@ -226,7 +226,7 @@ namespace PSTConverterWizard
                             }
                         }
 
-                        strFilePath = strFolderPath + "\\" + strAttachmentFileName.Substring(strAttachmentFileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+                        strFilePath = strFolderPath + "\\" + WithoutFolders(strAttachmentFileName);
                         if (!File.Exists(strFilePath))
                         {
                             attachmentItem.Save(strFilePath);

@@ -210,6 +210,7 @@ namespace PSTConverterWizard
                                 catch
                                 {
                                 }
+                                // The client is taken (mailBeeImap) only once its connect, login and folder step have succeeded.
                                 if (mailBeeImap != mailBee)
                                 {
                                     System.Windows.Forms.MessageBox.Show(PstReader.ResourceStrings.GetString(18856), applicationTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
