@@ -39,12 +39,12 @@ namespace PSTConverterWizard
             folderLabel.Visible = true;
             destinationTextBox.Visible = true;
             browseButton.Visible = fileTarget;
-            outputLabel.Visible = pathTextBox.Visible = IsExchangeTarget;
-            secondLabel.Visible = passwordTextBox.Visible = IsImapTarget || (IsExchangeTarget && operationMode != 24);
+            mailboxLabel.Visible = mailboxTextBox.Visible = IsExchangeTarget;
+            passwordLabel.Visible = passwordTextBox.Visible = IsImapTarget || (IsExchangeTarget && operationMode != 24);
             impersonateCheckBox.Visible = createFolderCheckBox.Visible = IsExchangeTarget;
             serverLabel.Visible = serverTextBox.Visible = portBox.Visible = nameLabel.Visible = nameTextBox.Visible = IsImapTarget;
             imapProviderComboBox.Visible = useChilkatCheckBox.Visible = loggingCheckBox.Visible = IsImapTarget;
-            enableEncodingCheck.Visible = encodingComboBox.Visible = operationMode == 0;
+            splitPstCheckBox.Visible = pstSizeComboBox.Visible = operationMode == 0;
         }
 
         private void BrowseDestination(object sender, EventArgs e)
@@ -60,7 +60,7 @@ namespace PSTConverterWizard
                 wizardTabs.SelectedIndex = 1;
                 return;
             }
-            exchangeMode = false;
+            abortRequested = false;
             if (IsExchangeTarget)
                 ConnectMailboxes();
             else if (IsImapTarget)
@@ -101,7 +101,7 @@ namespace PSTConverterWizard
                     OpenNotesDatabase(destination);
                 for (int fileIndex = 0; fileIndex < srcMboxFiles.Count; fileIndex++)
                 {
-                    if (exchangeMode)
+                    if (abortRequested)
                         break;
                     string sourcePath = srcMboxFiles[fileIndex];
                     currentFileName = sourcePath.Substring(sourcePath.LastIndexOf('\\') + 1);
@@ -117,8 +117,8 @@ namespace PSTConverterWizard
                     personalStorage.Dispose();
                     personalStorage = null;
                 }
-                string message = ResourceStrings.GetString(exchangeMode ? 21949 : 21988) + Environment.NewLine + destination;
-                WriteLogLine(ResourceStrings.GetString(exchangeMode ? 22163 : 22218));
+                string message = ResourceStrings.GetString(abortRequested ? 21949 : 21988) + Environment.NewLine + destination;
+                WriteLogLine(ResourceStrings.GetString(abortRequested ? 22163 : 22218));
                 RestoreControls();
                 MainWindow.TopMostMessageBox.Show(message, applicationTitle);
                 if (showSummary)

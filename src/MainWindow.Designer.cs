@@ -36,8 +36,8 @@ namespace PSTConverterWizard
         private Button browseButton;
         private Label sourceLabel;
         private ComboBox sourceComboBox;
-        private Label outputLabel;
-        private Label secondLabel;
+        private Label mailboxLabel;
+        private Label passwordLabel;
         private Label serverLabel;
         private TextBox serverTextBox;
         private NumericUpDown portBox;
@@ -46,8 +46,8 @@ namespace PSTConverterWizard
         private ComboBox imapProviderComboBox;
         private CheckBox useChilkatCheckBox;
         private CheckBox loggingCheckBox;
-        private CheckBox enableEncodingCheck;
-        private ComboBox encodingComboBox;
+        private CheckBox splitPstCheckBox;
+        private ComboBox pstSizeComboBox;
         private DataGridView itemsGrid;
         private ContextMenuStrip gridContextMenu;
         private Button convertButton;
@@ -62,13 +62,13 @@ namespace PSTConverterWizard
         #region "Fields"
         private string applicationTitle = "PST Converter Wizard";
         private int operationMode;
-        private bool exchangeMode;
+        private bool abortRequested;
         private bool showSummary = true;
         private bool confirmed;
         private bool loggingEnabled;
         private int imapProvider;
         private int formatIndex;
-        private int encodingIndex;
+        private int pstSizeIndex;
         private bool fileDialogShown;
         private bool useSubfolders;
         private string serverHost;
@@ -104,7 +104,7 @@ namespace PSTConverterWizard
         private FolderInfo targetFolderInfo;
         private MboxrdStorageWriter mboxWriter;
         private PersonalStorage personalStorage;
-        private Aspose.Email.Clients.Imap.ImapClient aspOseImapClient;
+        private Aspose.Email.Clients.Imap.ImapClient asposeImapClient;
         private Chilkat.Imap chilkatImap;
         private MailBee.ImapMail.Imap mailBeeImap;
         private SautinSoft.UseOffice officeConverter;
@@ -150,9 +150,9 @@ namespace PSTConverterWizard
             this.browseButton = new Button();
             this.sourceLabel = new Label();
             this.sourceComboBox = new ComboBox();
-            this.outputLabel = new Label();
-            this.pathTextBox = new TextBox();
-            this.secondLabel = new Label();
+            this.mailboxLabel = new Label();
+            this.mailboxTextBox = new TextBox();
+            this.passwordLabel = new Label();
             this.passwordTextBox = new TextBox();
             this.serverLabel = new Label();
             this.serverTextBox = new TextBox();
@@ -164,8 +164,8 @@ namespace PSTConverterWizard
             this.loggingCheckBox = new CheckBox();
             this.impersonateCheckBox = new CheckBox();
             this.createFolderCheckBox = new CheckBox();
-            this.enableEncodingCheck = new CheckBox();
-            this.encodingComboBox = new ComboBox();
+            this.splitPstCheckBox = new CheckBox();
+            this.pstSizeComboBox = new ComboBox();
             this.itemsGrid = new DataGridView();
             this.gridContextMenu = new ContextMenuStrip();
             this.convertButton = new Button();
@@ -210,7 +210,7 @@ namespace PSTConverterWizard
             this.cancelButton.SetBounds(490, 12, 90, 24);
             this.cancelButton.Text = "Cancel";
             this.cancelButton.Visible = false;
-            this.cancelButton.Click += new System.EventHandler(this.ConfirmStart);
+            this.cancelButton.Click += new System.EventHandler(this.ConfirmStopScan);
             this.scanGroupBox.Controls.Add(this.cancelButton);
             this.helpLink.SetBounds(520, 10, 80, 20);
             this.helpLink.Text = "Help";
@@ -244,11 +244,11 @@ namespace PSTConverterWizard
             this.sourceLabel.Text = "Encoding:";
             this.sourceComboBox.SetBounds(105, 74, 200, 22);
             this.sourceComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.outputLabel.SetBounds(12, 108, 90, 20);
-            this.outputLabel.Text = "Mailbox:";
-            this.pathTextBox.SetBounds(105, 106, 300, 22);
-            this.secondLabel.SetBounds(12, 140, 90, 20);
-            this.secondLabel.Text = "Password:";
+            this.mailboxLabel.SetBounds(12, 108, 90, 20);
+            this.mailboxLabel.Text = "Mailbox:";
+            this.mailboxTextBox.SetBounds(105, 106, 300, 22);
+            this.passwordLabel.SetBounds(12, 140, 90, 20);
+            this.passwordLabel.Text = "Password:";
             this.passwordTextBox.SetBounds(105, 138, 300, 22);
             this.passwordTextBox.UseSystemPasswordChar = true;
             this.serverLabel.SetBounds(12, 76, 90, 20);
@@ -270,22 +270,22 @@ namespace PSTConverterWizard
             this.loggingCheckBox.Text = "Log IMAP session";
             this.impersonateCheckBox.SetBounds(105, 170, 200, 22);
             this.impersonateCheckBox.Text = "Use impersonation";
-            this.impersonateCheckBox.CheckedChanged += new System.EventHandler(this.OnConfirmCheckChanged);
+            this.impersonateCheckBox.CheckedChanged += new System.EventHandler(this.OnImpersonateCheckChanged);
             this.createFolderCheckBox.SetBounds(310, 170, 250, 22);
             this.createFolderCheckBox.Text = "Copy into the mailbox root";
-            this.enableEncodingCheck.SetBounds(12, 76, 200, 22);
-            this.enableEncodingCheck.Text = "Split PST files larger than";
-            this.enableEncodingCheck.CheckedChanged += new System.EventHandler(this.OnEncodingCheckChanged);
-            this.encodingComboBox.SetBounds(215, 74, 120, 22);
-            this.encodingComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.encodingComboBox.Items.AddRange(new object[] { "1 MB", "1 GB", "2 GB", "5 GB", "10 GB" });
-            this.encodingComboBox.SelectedIndex = 0;
-            this.encodingComboBox.Enabled = false;
-            this.encodingComboBox.SelectedIndexChanged += new System.EventHandler(this.OnSourceFormatChanged);
+            this.splitPstCheckBox.SetBounds(12, 76, 200, 22);
+            this.splitPstCheckBox.Text = "Split PST files larger than";
+            this.splitPstCheckBox.CheckedChanged += new System.EventHandler(this.OnSplitPstCheckChanged);
+            this.pstSizeComboBox.SetBounds(215, 74, 120, 22);
+            this.pstSizeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.pstSizeComboBox.Items.AddRange(new object[] { "1 MB", "1 GB", "2 GB", "5 GB", "10 GB" });
+            this.pstSizeComboBox.SelectedIndex = 0;
+            this.pstSizeComboBox.Enabled = false;
+            this.pstSizeComboBox.SelectedIndexChanged += new System.EventHandler(this.OnPstSizeChanged);
             this.targetPage.Controls.AddRange(new Control[] { this.targetLabel, this.targetComboBox, this.folderLabel, this.destinationTextBox, this.browseButton,
-                this.sourceLabel, this.sourceComboBox, this.outputLabel, this.pathTextBox, this.secondLabel, this.passwordTextBox, this.serverLabel,
+                this.sourceLabel, this.sourceComboBox, this.mailboxLabel, this.mailboxTextBox, this.passwordLabel, this.passwordTextBox, this.serverLabel,
                 this.serverTextBox, this.portBox, this.nameLabel, this.nameTextBox, this.imapProviderComboBox, this.useChilkatCheckBox,
-                this.loggingCheckBox, this.impersonateCheckBox, this.createFolderCheckBox, this.enableEncodingCheck, this.encodingComboBox });
+                this.loggingCheckBox, this.impersonateCheckBox, this.createFolderCheckBox, this.splitPstCheckBox, this.pstSizeComboBox });
             this.targetPage.Enter += new System.EventHandler(this.OnStepThreeLoad);
             //
             // mailboxPage

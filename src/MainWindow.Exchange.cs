@@ -78,10 +78,5 @@ namespace PSTConverterWizard
                 outputFolder = exportRootPath;
             StartRunThread(ExportToExchange);
         }
-
-        private void Close_Wizard_Migrator()
-        {
-            RestoreControls();
-        }
     }
 }

@@ -107,7 +107,7 @@ namespace PSTConverterWizard
             }
         }
 
-        private void ConfirmStart(object sender, EventArgs e)
+        private void ConfirmStopScan(object sender, EventArgs e)
         {
             string message = ResourceStrings.GetString(3118);
             DialogResult dlgResult = MessageBox.Show(message, applicationTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -117,18 +117,18 @@ namespace PSTConverterWizard
                 confirmed = false;
         }
 
-        void OnSourceFormatChanged(object sender, EventArgs e)
+        void OnPstSizeChanged(object sender, EventArgs e)
         {
-            encodingIndex = encodingComboBox.SelectedIndex;
+            pstSizeIndex = pstSizeComboBox.SelectedIndex;
 
         }
 
-        void OnEncodingCheckChanged(object sender, EventArgs e)
+        void OnSplitPstCheckChanged(object sender, EventArgs e)
         {
-            if (enableEncodingCheck.Checked)
-                encodingComboBox.Enabled = true;
+            if (splitPstCheckBox.Checked)
+                pstSizeComboBox.Enabled = true;
             else
-                encodingComboBox.Enabled = false;
+                pstSizeComboBox.Enabled = false;
         }
 
         private void OnHeaderClick(object sender, EventArgs e)
@@ -249,19 +249,19 @@ namespace PSTConverterWizard
             folderLabel.Visible = false;
             destinationTextBox.Visible = false;
             browseButton.Visible = false;
-            outputLabel.Visible = true;
-            pathTextBox.Visible = true;
+            mailboxLabel.Visible = true;
+            mailboxTextBox.Visible = true;
             if (operationMode == 24)
             {
-                secondLabel.Visible = false;
+                passwordLabel.Visible = false;
                 passwordTextBox.Visible = false;
             }
             else
             {
-                secondLabel.Visible = true;
+                passwordLabel.Visible = true;
                 passwordTextBox.Visible = true;
             }
-            pathTextBox.Enabled = true;
+            mailboxTextBox.Enabled = true;
             passwordTextBox.Enabled = true;
             serverTextBox.Enabled = true;
             nameTextBox.Enabled = true;
@@ -289,7 +289,7 @@ namespace PSTConverterWizard
             formatIndex = formatComboBox.SelectedIndex;
         }
 
-        private void OnConfirmCheckChanged(object sender, EventArgs e)
+        private void OnImpersonateCheckChanged(object sender, EventArgs e)
         {
             if (impersonateCheckBox.Checked)
                 nextButton.Text = ResourceStrings.GetString(2651);
@@ -378,13 +378,13 @@ namespace PSTConverterWizard
                     }
                     if (ReadMboxAddresses(folderTree.SelectedNode, fileContext.fileName, true))
                     {
-                        ImportClosure import = new ImportClosure();
-                        import.nameContext = fileContext;
-                        import.owner = this;
+                        AddressScanClosure scan = new AddressScanClosure();
+                        scan.nameContext = fileContext;
+                        scan.owner = this;
                         scanGroupBox.Visible = true;
                         cancelButton.Visible = true;
-                        import.node = folderTree.SelectedNode;
-                        scanThread = new Thread(new ThreadStart(import.ReadAddresses));
+                        scan.node = folderTree.SelectedNode;
+                        scanThread = new Thread(new ThreadStart(scan.ReadAddresses));
                         scanThread.Start();
                         return;
                     }

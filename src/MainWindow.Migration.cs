@@ -16,7 +16,7 @@ namespace PSTConverterWizard
         #region "Global Variable"
         ExchangeMailboxInfo mailboxInfo;
         ExchangeFolderInfo folderInfo;
-        TextBox pathTextBox;
+        TextBox mailboxTextBox;
         TextBox passwordTextBox;
         CheckBox createFolderCheckBox;
         CheckBox impersonateCheckBox;
@@ -76,9 +76,9 @@ namespace PSTConverterWizard
                 if (credential != null)
                     Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, credential);
                 else
-                    Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, pathTextBox.Text, passwordTextBox.Text);
+                    Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, mailboxTextBox.Text, passwordTextBox.Text);
                 Client.UseSlashAsFolderSeparator = true;
-                mailboxInfo = Client.GetMailboxInfo(pathTextBox.Text);
+                mailboxInfo = Client.GetMailboxInfo(mailboxTextBox.Text);
             }
             catch
             {
@@ -107,9 +107,9 @@ namespace PSTConverterWizard
                 if (credential != null)
                     Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, credential);
                 else
-                    Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, pathTextBox.Text, passwordTextBox.Text);
+                    Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrl, mailboxTextBox.Text, passwordTextBox.Text);
                 Client.UseSlashAsFolderSeparator = true;
-                mailboxInfo = Client.GetMailboxInfo(pathTextBox.Text);
+                mailboxInfo = Client.GetMailboxInfo(mailboxTextBox.Text);
                 if (impersonateCheckBox.Checked)
                 {
                     if ((nSelectedCategoryIndex == 11) | (nSelectedCategoryIndex == 23))
@@ -138,18 +138,17 @@ namespace PSTConverterWizard
 
                 try
                 {
-                    Aspose.Email.Clients.Exchange.WebService.IEWSClient client = Client;
                     string strFilePath = mailboxInfo.RootUri;
 
                     if (createFolderCheckBox.Checked)
                     {
-                        folderInfo = client.GetFolderInfo(strFilePath);
+                        folderInfo = Client.GetFolderInfo(strFilePath);
                     }
                     else
                     {
-                        client.FolderExists(strFilePath, strFinalFolderName, out folderInfo);
+                        Client.FolderExists(strFilePath, strFinalFolderName, out folderInfo);
                         if (folderInfo == null)
-                            folderInfo = client.CreateFolder(strFilePath, strFinalFolderName);
+                            folderInfo = Client.CreateFolder(strFilePath, strFinalFolderName);
                     }
                 }
                 catch

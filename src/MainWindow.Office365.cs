@@ -20,15 +20,15 @@ namespace PSTConverterWizard
 				int nStartIndex = strSourceDirectory.Length;
 				bool folderMigrated = true;
 
-				string strOldGetMailboxes = string.Empty;
-				string strOldInboxName = string.Empty;
+				string lastMailbox = string.Empty;
+				string lastSourceName = string.Empty;
 				
                 //Read each folder from the Source Folder List
                for (int i = 0; i < srcMboxFiles.Count; i++)
                 {
                     try
                     {
-						if (exchangeMode)
+						if (abortRequested)
 						{
 							break;
 						}
@@ -36,15 +36,15 @@ namespace PSTConverterWizard
 						string strInbox = string.Empty;
 						
 					
-						int nLastSlash = srcMboxFiles[i].ToString().LastIndexOf('\\');
+						int nLastSlash = srcMboxFiles[i].LastIndexOf('\\');
 						if (nLastSlash != -1)
 						{
-							strInbox = srcMboxFiles[i].ToString().Substring(nLastSlash + 1);
+							strInbox = srcMboxFiles[i].Substring(nLastSlash + 1);
 							
 							currentFileName = strInbox;
 						}
 
-						string strNewInbox = destinationTextBox.Text.ToString() + ResourceStrings.GetString(18736) + strInbox;
+						string strNewInbox = destinationTextBox.Text + ResourceStrings.GetString(18736) + strInbox;
 						currentFolderName = strNewInbox;
 
                         if (!impersonateCheckBox.Checked)
@@ -69,24 +69,24 @@ namespace PSTConverterWizard
 								try
 								{
 									
-									string strUser_From_List = String.Empty;
+									string mailbox = String.Empty;
 									
 
-									string tmp_strND_Source_Inbox = srcMboxFiles[i].ToString();
+									string sourceName = srcMboxFiles[i];
 
-									int nLastSlash_Source_Inbox = tmp_strND_Source_Inbox.LastIndexOf('\\');
-									if (nLastSlash_Source_Inbox != -1)
+									int nSourceSlash = sourceName.LastIndexOf('\\');
+									if (nSourceSlash != -1)
 									{
-										tmp_strND_Source_Inbox = tmp_strND_Source_Inbox.Substring(nLastSlash_Source_Inbox + 1);
+										sourceName = sourceName.Substring(nSourceSlash + 1);
 									}
 
 									for (int k = 0; k < mailboxKeys.Count; k++)
 									{
 										try
 										{
-											if ((tmp_strND_Source_Inbox.IndexOf(mailboxKeys[k], 0, tmp_strND_Source_Inbox.Length, StringComparison.OrdinalIgnoreCase) == 0) || (mailboxKeys[k].IndexOf(tmp_strND_Source_Inbox, 0, tmp_strND_Source_Inbox.Length, StringComparison.OrdinalIgnoreCase) == 0))
+											if ((sourceName.IndexOf(mailboxKeys[k], 0, sourceName.Length, StringComparison.OrdinalIgnoreCase) == 0) || (mailboxKeys[k].IndexOf(sourceName, 0, sourceName.Length, StringComparison.OrdinalIgnoreCase) == 0))
 											{
-												strUser_From_List = cellValues[k];
+												mailbox = cellValues[k];
 												break;
 											}
 										}
@@ -95,36 +95,24 @@ namespace PSTConverterWizard
 										}
 									}
 
-									if (strUser_From_List != ResourceStrings.GetString(5445))
+									if (mailbox != ResourceStrings.GetString(5445))
 									{
 										try
 										{
-											try
-											{
-												Client.ImpersonateUser(ItemChoice.SmtpAddress, strUser_From_List);
-											}
-											catch (System.Exception ex)
-											{
-												throw;
-											}
+											Client.ImpersonateUser(ItemChoice.SmtpAddress, mailbox);
 											
 
-											ExchangeMailboxInfo tmp_Mailbox = Client.GetMailboxInfo(strUser_From_List);
+											mailboxInfo = Client.GetMailboxInfo(mailbox);
 
-											mailboxInfo = tmp_Mailbox;
-
-											string tmp_strEvaluateUser = strUser_From_List;
-
-											if (tmp_strEvaluateUser != strOldGetMailboxes)
+											if (mailbox != lastMailbox)
 											{
-												if (tmp_strEvaluateUser.Length > 0)
+												if (mailbox.Length > 0)
 												{
 													try
 													{
-														string strLogmsg = String.Empty;
-														strLogmsg = ResourceStrings.GetString(23668) + ResourceStrings.GetString(14993) + tmp_strND_Source_Inbox;
+														string strLogmsg = ResourceStrings.GetString(23668) + ResourceStrings.GetString(14993) + sourceName;
 														WriteLogLine(strLogmsg);
-														strLogmsg = ResourceStrings.GetString(23943) + ResourceStrings.GetString(14993) + tmp_strEvaluateUser;
+														strLogmsg = ResourceStrings.GetString(23943) + ResourceStrings.GetString(14993) + mailbox;
 														WriteLogLine(strLogmsg);
 													}
 													catch
@@ -132,8 +120,8 @@ namespace PSTConverterWizard
 													}
 												}
 												
-												strOldInboxName = tmp_strND_Source_Inbox;
-												strOldGetMailboxes = tmp_strEvaluateUser;
+												lastSourceName = sourceName;
+												lastMailbox = mailbox;
 											}
 										}
 										catch
@@ -155,10 +143,10 @@ namespace PSTConverterWizard
 
 											for (int t = 0; t < srcMboxFiles.Count; t++)
 											{
-												int nSlash = srcMboxFiles[t].ToString().IndexOf('\\', nStartIndex);
+												int nSlash = srcMboxFiles[t].IndexOf('\\', nStartIndex);
 												if (nSlash != -1)
 												{
-													strRelativePath = srcMboxFiles[t].ToString().Substring(nSlash + 1);
+													strRelativePath = srcMboxFiles[t].Substring(nSlash + 1);
 													if (t > 0)
 													{
 														if (strRelativePath.IndexOf(strFirstFolder, 0) != 0)
@@ -188,7 +176,7 @@ namespace PSTConverterWizard
 									else
 									{
 										//Check the Folder exist if not create Folder
-										bool folderExists = Client.FolderExists(mailboxInfo.RootUri, strNewInbox, out folderInfo);
+										Client.FolderExists(mailboxInfo.RootUri, strNewInbox, out folderInfo);
 										if (folderInfo == null)
 											folderInfo = Client.CreateFolder(mailboxInfo.RootUri, strNewInbox);
 									}
@@ -200,14 +188,14 @@ namespace PSTConverterWizard
 							}
 						}
 
-						currentMboxPath = srcMboxFiles[i].ToString();
+						currentMboxPath = srcMboxFiles[i];
 						
-						ReadFolderStructure(24, null, "", srcMboxFiles[i].ToString(), "", folderInfo, null, null, null);						
+						ReadFolderStructure(24, null, "", srcMboxFiles[i], "", folderInfo, null, null, null);						
                     }
                     catch (System.Exception ex)
                     {
-						System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
-						Close_Wizard_Migrator();
+						System.Windows.Forms.MessageBox.Show(ex.Message);
+						RestoreControls();
                         return;
                     }					
                 }
@@ -218,7 +206,7 @@ namespace PSTConverterWizard
 
 				string completeMigrationMsg;
 
-				if (exchangeMode)
+				if (abortRequested)
 				{					
 					completeMigrationMsg = ResourceStrings.GetString(21949);
 				}
@@ -228,27 +216,25 @@ namespace PSTConverterWizard
 				}
 
                 //Display the folder name that has been Extracted and Pushed into the Exchange mailbox (Folder name)
-				string strTarget_UserCapture = destinationTextBox.Text.Trim();
+				string destination = destinationTextBox.Text.Trim();
 
 				if (createFolderCheckBox.Checked)
-					strTarget_UserCapture = String.Empty;
+					destination = String.Empty;
 
-				completeMigrationMsg = completeMigrationMsg + ResourceStrings.GetString(23980) + strTarget_UserCapture;
+				completeMigrationMsg = completeMigrationMsg + ResourceStrings.GetString(23980) + destination;
 
 				//Report validation
 				try
 				{
-					string strLogMsg = ResourceStrings.GetString(24116)+ strTarget_UserCapture;
+					string strLogMsg = ResourceStrings.GetString(24116)+ destination;
 					WriteLogLine(strLogMsg);
-					if (exchangeMode)
+					if (abortRequested)
 					{
-						string[] tmpstrLogMsg = { ResourceStrings.GetString(22163) };
-						WriteLogLine(String.Concat(tmpstrLogMsg));
+						WriteLogLine(ResourceStrings.GetString(22163));
 					}
 					else
 					{
-						string[] tmpstrLogMsg = { ResourceStrings.GetString(22218) };
-						WriteLogLine(String.Concat(tmpstrLogMsg));
+						WriteLogLine(ResourceStrings.GetString(22218));
 					}
 				}
 				catch
@@ -256,7 +242,7 @@ namespace PSTConverterWizard
 				}
 
                 //Display message         				
-				Close_Wizard_Migrator();
+				RestoreControls();
 				
 				MainWindow.TopMostMessageBox.Show(completeMigrationMsg, applicationTitle);
 
@@ -265,25 +251,25 @@ namespace PSTConverterWizard
 					completeMigrationMsg = ResourceStrings.GetString(22303);
 					MainWindow.TopMostMessageBox.Show(completeMigrationMsg, applicationTitle);
 				}
-				string spreadsheet_Report_file = strInstallationPath + ResourceStrings.GetString(3218);
+				string reportPath = strInstallationPath + ReportName;
 
                 //Open the report file
-                if (System.IO.File.Exists(spreadsheet_Report_file))
-                    System.Diagnostics.Process.Start(ResourceStrings.GetString(22513), spreadsheet_Report_file);              
+                if (System.IO.File.Exists(reportPath))
+                    System.Diagnostics.Process.Start(ResourceStrings.GetString(22513), reportPath);              
             }
             catch (System.Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(ex.Message);
-                Close_Wizard_Migrator();
+                RestoreControls();
             }
             
         }
 
-		private void LoadLocalizedLabels(ref string strDescider, ref string strSourceFound, ref string strMailSource_Label, ref string strCheckMailSource, ref string strNewMBName_Label, ref string strGroupBoxText, ref string strMigrateAll_Label)
+		private void LoadLocalizedLabels(ref string strDescription, ref string strSourceFound, ref string strMailSource_Label, ref string strCheckMailSource, ref string strNewMBName_Label, ref string strGroupBoxText, ref string strMigrateAll_Label)
 		{
 			if (formatIndex == 1)
 			{
-				strDescider = ResourceStrings.GetString(24191);
+				strDescription = ResourceStrings.GetString(24191);
 
 				strSourceFound = ResourceStrings.GetString(24226);
 				strMailSource_Label = ResourceStrings.GetString(24247);
@@ -296,7 +282,7 @@ namespace PSTConverterWizard
 			{
 				if (formatIndex == 2)
 				{
-					strDescider = ResourceStrings.GetString(24364);
+					strDescription = ResourceStrings.GetString(24364);
 
 					strSourceFound = ResourceStrings.GetString(24401);
 					strMailSource_Label = ResourceStrings.GetString(24438);
@@ -308,7 +294,7 @@ namespace PSTConverterWizard
 				{
 					if (formatIndex == 3)
 					{
-						strDescider = ResourceStrings.GetString(24524);
+						strDescription = ResourceStrings.GetString(24524);
 
 						strSourceFound = ResourceStrings.GetString(24559);
 
@@ -322,7 +308,7 @@ namespace PSTConverterWizard
 					{
 						if (formatIndex == 4)
 						{
-							strDescider = ResourceStrings.GetString(24656);
+							strDescription = ResourceStrings.GetString(24656);
 
 							strSourceFound = ResourceStrings.GetString(24697);
 
@@ -336,7 +322,7 @@ namespace PSTConverterWizard
 						{
 							if (formatIndex == 5)
 							{
-								strDescider = ResourceStrings.GetString(24826);
+								strDescription = ResourceStrings.GetString(24826);
 
 								strSourceFound = ResourceStrings.GetString(24849);
 
@@ -350,7 +336,7 @@ namespace PSTConverterWizard
 							{
 								if (formatIndex == 6)
 								{
-									strDescider = ResourceStrings.GetString(24907);
+									strDescription = ResourceStrings.GetString(24907);
 
 									strSourceFound = ResourceStrings.GetString(24944);
 									strMailSource_Label = ResourceStrings.GetString(24959);
@@ -362,7 +348,7 @@ namespace PSTConverterWizard
 								{
 									if (formatIndex == 7)
 									{
-										strDescider = ResourceStrings.GetString(24983);
+										strDescription = ResourceStrings.GetString(24983);
 
 										strSourceFound = ResourceStrings.GetString(24998);
 										strMailSource_Label = ResourceStrings.GetString(25029);
@@ -375,7 +361,7 @@ namespace PSTConverterWizard
 									{
 										if (formatIndex == 8)
 										{
-											strDescider = ResourceStrings.GetString(25088);
+											strDescription = ResourceStrings.GetString(25088);
 
 											strSourceFound = ResourceStrings.GetString(25107);
 											strMailSource_Label = ResourceStrings.GetString(25126);

@@ -276,7 +276,7 @@ namespace PSTConverterWizard
             this.folderTree.Nodes[0].Nodes[0].Expand();
         }
 
-        private static bool AcceptAllCertificates(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
@@ -350,7 +350,7 @@ namespace PSTConverterWizard
                         bool finished = false;
                         if (currentState != 0)
                         {
-                            if (this.owner.operationMode == 24 && this.owner.pathTextBox.Text.Trim() == string.Empty)
+                            if (this.owner.operationMode == 24 && this.owner.mailboxTextBox.Text.Trim() == string.Empty)
                             {
                                 message = ResourceStrings.GetString(41691);
                                 buttons = MessageBoxButtons.OK;
@@ -358,7 +358,7 @@ namespace PSTConverterWizard
                                 this.owner.RestoreScanControls();
                                 finished = true;
                             }
-                            else if (this.owner.operationMode != 24 && (this.owner.pathTextBox.Text.Trim() == string.Empty || this.owner.passwordTextBox.Text.Trim() == string.Empty))
+                            else if (this.owner.operationMode != 24 && (this.owner.mailboxTextBox.Text.Trim() == string.Empty || this.owner.passwordTextBox.Text.Trim() == string.Empty))
                             {
                                 message = ResourceStrings.GetString(41744);
                                 buttons = MessageBoxButtons.OK;
@@ -420,7 +420,7 @@ namespace PSTConverterWizard
                                     else
                                     {
                                         tokenRequested = false;
-                                        string userName = this.owner.pathTextBox.Text;
+                                        string userName = this.owner.mailboxTextBox.Text;
                                         string password = this.owner.passwordTextBox.Text;
                                         this.credential = new NetworkCredential(userName, password, "");
                                     }
@@ -471,7 +471,7 @@ namespace PSTConverterWizard
                                 }
 
                                 this.owner.Client.UseSlashAsFolderSeparator = true;
-                                this.owner.mailboxInfo = this.owner.Client.GetMailboxInfo(this.owner.pathTextBox.Text);
+                                this.owner.mailboxInfo = this.owner.Client.GetMailboxInfo(this.owner.mailboxTextBox.Text);
                                 if (this.owner.Client == null)
                                 {
                                     message = ResourceStrings.GetString(42326);
@@ -552,7 +552,7 @@ namespace PSTConverterWizard
             }
         }
 
-        private sealed class ImportClosure
+        private sealed class AddressScanClosure
         {
             public FileNameClosure nameContext;
 
@@ -560,7 +560,7 @@ namespace PSTConverterWizard
 
             public MainWindow owner;
 
-            public ImportClosure()
+            public AddressScanClosure()
             {
             }
 

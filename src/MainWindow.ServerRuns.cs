@@ -42,18 +42,18 @@ namespace PSTConverterWizard
                                 success = imap.Login(loginUser, loginPassword);
                                 if (success)
                                 {
-                                    if (exchangeMode)
+                                    if (abortRequested)
                                     {
                                         imap.Disconnect();
                                         break;
                                     }
                                     string fileName = string.Empty;
-                                    int slashIndex = srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
+                                    int slashIndex = srcMboxFiles[fileIndex].LastIndexOf('\\');
                                     if (slashIndex != -1)
                                     {
-                                        fileName = srcMboxFiles[fileIndex].ToString().Substring(slashIndex + 1);
+                                        fileName = srcMboxFiles[fileIndex].Substring(slashIndex + 1);
                                     }
-                                    string targetFolder = destinationTextBox.Text.ToString();
+                                    string targetFolder = destinationTextBox.Text;
                                     try
                                     {
                                         if (operationMode != 28)
@@ -62,7 +62,7 @@ namespace PSTConverterWizard
                                             success = imap.CreateMailbox(targetFolder);
                                             if (!success)
                                             {
-                                                targetFolder = PstReader.ResourceStrings.GetString(21515) + destinationTextBox.Text.ToString();
+                                                targetFolder = PstReader.ResourceStrings.GetString(21515) + destinationTextBox.Text;
                                                 success = imap.CreateMailbox(targetFolder);
                                                 if (success)
                                                 {
@@ -80,8 +80,8 @@ namespace PSTConverterWizard
                                     if (success)
                                     {
                                         chilkatImap = imap;
-                                        currentMboxPath = srcMboxFiles[fileIndex].ToString();
-                                        ReadFolderStructure(21, null, targetFolder, srcMboxFiles[fileIndex].ToString(), "", folderInfo, null, imap, null);
+                                        currentMboxPath = srcMboxFiles[fileIndex];
+                                        ReadFolderStructure(21, null, targetFolder, srcMboxFiles[fileIndex], "", folderInfo, null, imap, null);
                                         try
                                         {
                                             imap.Disconnect();
@@ -122,18 +122,18 @@ namespace PSTConverterWizard
                         }
                         else
                         {
-                            string targetFolder = destinationTextBox.Text.ToString();
+                            string targetFolder = destinationTextBox.Text;
                             Aspose.Email.Clients.Imap.ImapClient imapClient = null;
                             MailBee.ImapMail.Imap mailBee = new MailBee.ImapMail.Imap();
-                            if (exchangeMode)
+                            if (abortRequested)
                             {
                                 break;
                             }
                             string fileName = string.Empty;
-                            int slashIndex = srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
+                            int slashIndex = srcMboxFiles[fileIndex].LastIndexOf('\\');
                             if (slashIndex != -1)
                             {
-                                fileName = srcMboxFiles[fileIndex].ToString().Substring(slashIndex + 1);
+                                fileName = srcMboxFiles[fileIndex].Substring(slashIndex + 1);
                             }
                             if (imapProvider == 0)
                             {
@@ -164,7 +164,7 @@ namespace PSTConverterWizard
                                     RestoreControls();
                                     return;
                                 }
-                                aspOseImapClient = imapClient;
+                                asposeImapClient = imapClient;
                             }
                             else
                             {
@@ -218,8 +218,8 @@ namespace PSTConverterWizard
                                     return;
                                 }
                             }
-                            currentMboxPath = srcMboxFiles[fileIndex].ToString();
-                            ReadFolderStructure(21, null, targetFolder, srcMboxFiles[fileIndex].ToString(), "", folderInfo, imapClient, null, mailBee);
+                            currentMboxPath = srcMboxFiles[fileIndex];
+                            ReadFolderStructure(21, null, targetFolder, srcMboxFiles[fileIndex], "", folderInfo, imapClient, null, mailBee);
                             try
                             {
                                 if (imapProvider == 0)
@@ -244,7 +244,7 @@ namespace PSTConverterWizard
                     }
                 }
                 string message;
-                if (exchangeMode)
+                if (abortRequested)
                 {
                     message = PstReader.ResourceStrings.GetString(21949);
                 }
@@ -305,15 +305,13 @@ namespace PSTConverterWizard
                         logLine = PstReader.ResourceStrings.GetString(23553) + destination;
                     }
                     WriteLogLine(logLine);
-                    if (exchangeMode)
+                    if (abortRequested)
                     {
-                        string[] array = new string[1] { PstReader.ResourceStrings.GetString(22163) };
-                        WriteLogLine(string.Concat(array));
+                        WriteLogLine(PstReader.ResourceStrings.GetString(22163));
                     }
                     else
                     {
-                        string[] array = new string[1] { PstReader.ResourceStrings.GetString(22218) };
-                        WriteLogLine(string.Concat(array));
+                        WriteLogLine(PstReader.ResourceStrings.GetString(22218));
                     }
                 }
                 catch
@@ -326,10 +324,10 @@ namespace PSTConverterWizard
                     message = PstReader.ResourceStrings.GetString(22303);
                     MainWindow.TopMostMessageBox.Show(message, applicationTitle);
                 }
-                string executablePath = strInstallationPath + PstReader.ResourceStrings.GetString(3218);
-                if (System.IO.File.Exists(executablePath))
+                string reportPath = strInstallationPath + ReportName;
+                if (System.IO.File.Exists(reportPath))
                 {
-                    System.Diagnostics.Process.Start(PstReader.ResourceStrings.GetString(22513), executablePath);
+                    System.Diagnostics.Process.Start(PstReader.ResourceStrings.GetString(22513), reportPath);
                 }
             }
             catch (System.Exception ex)
@@ -348,34 +346,33 @@ namespace PSTConverterWizard
                 {
                     try
                     {
-                        if (exchangeMode)
+                        if (abortRequested)
                         {
                             break;
                         }
                         string fileName = string.Empty;
-                        int slashIndex = srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
+                        int slashIndex = srcMboxFiles[fileIndex].LastIndexOf('\\');
                         if (slashIndex != -1)
                         {
-                            fileName = srcMboxFiles[fileIndex].ToString().Substring(slashIndex + 1);
+                            fileName = srcMboxFiles[fileIndex].Substring(slashIndex + 1);
                             currentFileName = fileName;
                         }
-                        string targetFolder = destinationTextBox.Text.ToString() + PstReader.ResourceStrings.GetString(18736) + fileName;
+                        string targetFolder = destinationTextBox.Text + PstReader.ResourceStrings.GetString(18736) + fileName;
                         lastTargetFolder = targetFolder;
                         currentFolderName = targetFolder;
                         if (!impersonateCheckBox.Checked)
                         {
-                            Aspose.Email.Clients.Exchange.WebService.IEWSClient client = Client;
                             string rootUri = mailboxInfo.RootUri;
                             if (createFolderCheckBox.Checked)
                             {
-                                folderInfo = client.GetFolderInfo(rootUri);
+                                folderInfo = Client.GetFolderInfo(rootUri);
                             }
                             else
                             {
-                                client.FolderExists(rootUri, targetFolder, out folderInfo);
+                                Client.FolderExists(rootUri, targetFolder, out folderInfo);
                                 if (folderInfo == null)
                                 {
-                                    folderInfo = client.CreateFolder(rootUri, targetFolder);
+                                    folderInfo = Client.CreateFolder(rootUri, targetFolder);
                                 }
                             }
                         }
@@ -384,7 +381,7 @@ namespace PSTConverterWizard
                             try
                             {
                                 string mailbox = string.Empty;
-                                string sourceName = srcMboxFiles[fileIndex].ToString();
+                                string sourceName = srcMboxFiles[fileIndex];
                                 int nameIndex = sourceName.LastIndexOf('\\');
                                 if (nameIndex != -1)
                                 {
@@ -434,8 +431,7 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    string logLine = string.Empty;
-                                                    logLine = PstReader.ResourceStrings.GetString(23668) + PstReader.ResourceStrings.GetString(14993) + sourceName;
+                                                    string logLine = PstReader.ResourceStrings.GetString(23668) + PstReader.ResourceStrings.GetString(14993) + sourceName;
                                                     WriteLogLine(logLine);
                                                     logLine = PstReader.ResourceStrings.GetString(23695) + PstReader.ResourceStrings.GetString(14993) + currentMailbox;
                                                     WriteLogLine(logLine);
@@ -456,18 +452,17 @@ namespace PSTConverterWizard
                                 {
                                     continue;
                                 }
-                                Aspose.Email.Clients.Exchange.WebService.IEWSClient client = Client;
                                 string rootUri = mailboxInfo.RootUri;
                                 if (createFolderCheckBox.Checked)
                                 {
-                                    folderInfo = client.GetFolderInfo(rootUri);
+                                    folderInfo = Client.GetFolderInfo(rootUri);
                                 }
                                 else
                                 {
-                                    client.FolderExists(rootUri, targetFolder, out folderInfo);
+                                    Client.FolderExists(rootUri, targetFolder, out folderInfo);
                                     if (folderInfo == null)
                                     {
-                                        folderInfo = client.CreateFolder(rootUri, targetFolder);
+                                        folderInfo = Client.CreateFolder(rootUri, targetFolder);
                                     }
                                 }
                             }
@@ -476,8 +471,8 @@ namespace PSTConverterWizard
                                 continue;
                             }
                         }
-                        currentMboxPath = srcMboxFiles[fileIndex].ToString();
-                        ReadFolderStructure(11, null, "", srcMboxFiles[fileIndex].ToString(), "", folderInfo, null, null, null);
+                        currentMboxPath = srcMboxFiles[fileIndex];
+                        ReadFolderStructure(11, null, "", srcMboxFiles[fileIndex], "", folderInfo, null, null, null);
                     }
                     catch (System.Exception ex)
                     {
@@ -491,7 +486,7 @@ namespace PSTConverterWizard
                     personalStorage.Dispose();
                 }
                 string message;
-                if (exchangeMode)
+                if (abortRequested)
                 {
                     message = PstReader.ResourceStrings.GetString(21949);
                 }
@@ -509,15 +504,13 @@ namespace PSTConverterWizard
                 {
                     string logLine = PstReader.ResourceStrings.GetString(23878) + destination;
                     WriteLogLine(logLine);
-                    if (exchangeMode)
+                    if (abortRequested)
                     {
-                        string[] array2 = new string[1] { PstReader.ResourceStrings.GetString(22163) };
-                        WriteLogLine(string.Concat(array2));
+                        WriteLogLine(PstReader.ResourceStrings.GetString(22163));
                     }
                     else
                     {
-                        string[] array2 = new string[1] { PstReader.ResourceStrings.GetString(22218) };
-                        WriteLogLine(string.Concat(array2));
+                        WriteLogLine(PstReader.ResourceStrings.GetString(22218));
                     }
                 }
                 catch
@@ -530,10 +523,10 @@ namespace PSTConverterWizard
                     message = PstReader.ResourceStrings.GetString(22303);
                     MainWindow.TopMostMessageBox.Show(message, applicationTitle);
                 }
-                string executablePath = strInstallationPath + PstReader.ResourceStrings.GetString(3218);
-                if (System.IO.File.Exists(executablePath))
+                string reportPath = strInstallationPath + ReportName;
+                if (System.IO.File.Exists(reportPath))
                 {
-                    System.Diagnostics.Process.Start(PstReader.ResourceStrings.GetString(22513), executablePath);
+                    System.Diagnostics.Process.Start(PstReader.ResourceStrings.GetString(22513), reportPath);
                 }
             }
             catch (System.Exception ex)

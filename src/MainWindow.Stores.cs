@@ -7,7 +7,7 @@ namespace PSTConverterWizard
 {
     public partial class MainWindow
     {
-        // The split sizes, in the order of encodingComboBox's items.
+        // The split sizes, in the order of pstSizeComboBox's items.
         private static readonly long[] pstSizeLimits = { 1L << 20, 1L << 30, 2L << 30, 5L << 30, 10L << 30 };
 
         private string pstBasePath;
@@ -36,7 +36,7 @@ namespace PSTConverterWizard
         // Once the store has reached the chosen size, goes on in a folder of the same name in the next store.
         private void CheckPstSize(ref FolderInfo folderInfo, string treePath, string currentFolder)
         {
-            if (new FileInfo(pstPath).Length < pstSizeLimits[encodingIndex])
+            if (new FileInfo(pstPath).Length < pstSizeLimits[pstSizeIndex])
                 return;
             personalStorage.Dispose();
             pstNumber++;

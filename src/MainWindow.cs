@@ -24,7 +24,7 @@ namespace PSTConverterWizard
             Aspose.Email.Clients.Exchange.ExchangeFolderInfo parentOffice365Folder,
             Aspose.Email.Clients.Imap.ImapClient clientImapTarget,
             Chilkat.Imap clientImapTargetChilkat,
-            MailBee.ImapMail.Imap clientImapTargetX)
+            MailBee.ImapMail.Imap clientImapTargetMailBee)
         {
             try
             {
@@ -124,7 +124,7 @@ namespace PSTConverterWizard
                 {
                     try
                     {
-                        if (exchangeMode)
+                        if (abortRequested)
                         {
                             break;
                         }
@@ -159,7 +159,7 @@ namespace PSTConverterWizard
                             {
                                 try
                                 {
-                                    if (enableEncodingCheck.Checked && processed >= nextSizeCheck)
+                                    if (splitPstCheckBox.Checked && processed >= nextSizeCheck)
                                     {
                                         CheckPstSize(ref folderInfo_Write, strTreePath, strCurrentFolder);
                                         nextSizeCheck += 100;
@@ -923,7 +923,7 @@ namespace PSTConverterWizard
                                         DialogResult answer = MainWindow.TopMostMessageBox.Show(ResourceStrings.GetString(32114), applicationTitle, MessageBoxButtons.AbortRetryIgnore);
                                         if (answer == DialogResult.Abort)
                                         {
-                                            exchangeMode = true;
+                                            abortRequested = true;
                                             break;
                                         }
                                         if (answer == DialogResult.Retry)
@@ -985,7 +985,7 @@ namespace PSTConverterWizard
                                             DialogResult answer = MainWindow.TopMostMessageBox.Show(ResourceStrings.GetString(32114), applicationTitle, MessageBoxButtons.AbortRetryIgnore);
                                             if (answer == DialogResult.Abort)
                                             {
-                                                exchangeMode = true;
+                                                abortRequested = true;
                                                 break;
                                             }
                                             if (answer != DialogResult.Retry)
@@ -1043,7 +1043,7 @@ namespace PSTConverterWizard
                                                 MailBee.Mime.MailMessage mimeMessage = new MailBee.Mime.MailMessage();
                                                 if (mimeMessage.LoadMessage(emlPath))
                                                 {
-                                                    uploaded = clientImapTargetX.UploadMessage(mimeMessage, folderPath,
+                                                    uploaded = clientImapTargetMailBee.UploadMessage(mimeMessage, folderPath,
                                                         MailBee.ImapMail.MessageFlagSet.SystemFlagsToString((MailBee.ImapMail.SystemMessageFlags)1),
                                                         mimeMessage.Date);
                                                 }
@@ -1089,10 +1089,10 @@ namespace PSTConverterWizard
                                                 }
                                                 try
                                                 {
-                                                    if (!clientImapTargetX.IsConnected)
+                                                    if (!clientImapTargetMailBee.IsConnected)
                                                     {
-                                                        clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                        ConnectMailBeeClient(clientImapTargetX, folderPath);
+                                                        clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                        ConnectMailBeeClient(clientImapTargetMailBee, folderPath);
                                                     }
                                                 }
                                                 catch
@@ -1104,22 +1104,22 @@ namespace PSTConverterWizard
                                         DialogResult answer = MainWindow.TopMostMessageBox.Show(ResourceStrings.GetString(32114), applicationTitle, MessageBoxButtons.AbortRetryIgnore);
                                         if (answer == DialogResult.Abort)
                                         {
-                                            exchangeMode = true;
+                                            abortRequested = true;
                                             break;
                                         }
                                         if (answer == DialogResult.Retry)
                                         {
                                             try
                                             {
-                                                clientImapTargetX.Disconnect();
+                                                clientImapTargetMailBee.Disconnect();
                                             }
                                             catch
                                             {
                                             }
                                             try
                                             {
-                                                clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                ConnectMailBeeClient(clientImapTargetX, folderPath);
+                                                clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                ConnectMailBeeClient(clientImapTargetMailBee, folderPath);
                                             }
                                             catch
                                             {
@@ -1129,10 +1129,10 @@ namespace PSTConverterWizard
                                         {
                                             try
                                             {
-                                                if (!clientImapTargetX.IsConnected)
+                                                if (!clientImapTargetMailBee.IsConnected)
                                                 {
-                                                    clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                    ConnectMailBeeClient(clientImapTargetX, folderPath);
+                                                    clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                    ConnectMailBeeClient(clientImapTargetMailBee, folderPath);
                                                 }
                                             }
                                             catch

@@ -25,7 +25,7 @@ namespace PSTConverterWizard.Tests
                 wizard.Get<List<string>>("srcMboxFiles").Add(path.Replace('/', '\\'));
             }
             wizard.ChooseTarget(25);
-            wizard.Get<TextBox>("pathTextBox").Text = "admin@example.com";
+            wizard.Get<TextBox>("mailboxTextBox").Text = "admin@example.com";
             wizard.Get<TextBox>("passwordTextBox").Text = "secret";
             wizard.Get<CheckBox>("impersonateCheckBox").Checked = impersonate;
             return wizard;

@@ -55,7 +55,7 @@ namespace PSTConverterWizard.Tests
         {
             using (Wizard wizard = new Wizard { Answer = DialogResult.Yes })
             {
-                wizard.Call("ConfirmStart", null, EventArgs.Empty);
+                wizard.Call("ConfirmStopScan", null, EventArgs.Empty);
                 Assert.Equal(new[] { PstReader.ResourceStrings.GetString(3118) }, wizard.Messages);
                 Assert.True(wizard.Get<bool>("confirmed"));
             }

@@ -13,8 +13,8 @@ namespace PSTConverterWizard.Tests
             using (Wizard wizard = new Wizard())
             {
                 Assert.Equal(3, wizard.Get<TabControl>("wizardTabs").TabPages.Count);
-                CheckBox split = wizard.Get<CheckBox>("enableEncodingCheck");
-                ComboBox size = wizard.Get<ComboBox>("encodingComboBox");
+                CheckBox split = wizard.Get<CheckBox>("splitPstCheckBox");
+                ComboBox size = wizard.Get<ComboBox>("pstSizeComboBox");
                 Assert.False(size.Enabled);
                 split.Checked = true;
                 Assert.True(size.Enabled);
