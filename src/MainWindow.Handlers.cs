@@ -92,7 +92,7 @@ namespace PSTConverterWizard
                     if (n > 0)
                     {
 
-                        int nLastSlash = filenames[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                        int nLastSlash = filenames[0].LastIndexOf(Path.DirectorySeparatorChar);
                         if (nLastSlash != -1)
                         {
                             string strsrcFolderPath = filenames[0].Substring(0, nLastSlash);
@@ -138,7 +138,7 @@ namespace PSTConverterWizard
 
         private void OpenHelpLink(object sender, EventArgs e)
         {
-            System.Diagnostics.Process helpPage = System.Diagnostics.Process.Start(ResourceStrings.GetString(22513), ResourceStrings.GetString(34064));
+            Process.Start(ResourceStrings.GetString(22513), ResourceStrings.GetString(34064));
         }
 
         private void OnPageShown(object sender, EventArgs e)

@@ -118,14 +118,7 @@ namespace PSTConverterWizard
                         {
                             try
                             {
-                                try
-                                {
-                                    Client.ImpersonateUser(Aspose.Email.Clients.Exchange.WebService.ItemChoice.SmtpAddress, strUserEmail);
-                                }
-                                catch (Exception)
-                                {
-                                    throw;
-                                }
+                                Client.ImpersonateUser(Aspose.Email.Clients.Exchange.WebService.ItemChoice.SmtpAddress, strUserEmail);
                                 mailboxInfo = Client.GetMailboxInfo(strUserEmail);
                             }
                             catch
@@ -164,8 +157,6 @@ namespace PSTConverterWizard
         {
             try
             {
-                string _MailSubject;
-                Aspose.Email.Mapi.MapiAttachment item;
                 string strAttachmentFileName;
                 string strFolderPath = "";
                 string strFilePath;
@@ -191,7 +182,6 @@ namespace PSTConverterWizard
                 catch
                 {
                 }
-                _MailSubject = string.Empty;
                 foreach (Aspose.Email.Mapi.MapiAttachment attachmentItem in message.Attachments)
                 {
                     try
@@ -213,7 +203,7 @@ namespace PSTConverterWizard
                         {
                             if (!Directory.Exists(strFolderPath))
                             {
-                                DirectoryInfo folderInfo = Directory.CreateDirectory(strFolderPath);
+                                Directory.CreateDirectory(strFolderPath);
                             }
                         }
                         catch
@@ -221,7 +211,7 @@ namespace PSTConverterWizard
                             strFolderPath = outputFolder + "\\" + strTreePath + "\\" + ResourceStrings.GetString(30693);
                             if (!Directory.Exists(strFolderPath))
                             {
-                                DirectoryInfo folderInfo = Directory.CreateDirectory(strFolderPath);
+                                Directory.CreateDirectory(strFolderPath);
                             }
                         }
 
@@ -260,7 +250,7 @@ namespace PSTConverterWizard
                 {
                     if (!Directory.Exists(strLogType))
                     {
-                        DirectoryInfo folderInfo = Directory.CreateDirectory(strLogType);
+                        Directory.CreateDirectory(strLogType);
                     }
                 }
                 catch

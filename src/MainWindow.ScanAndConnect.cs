@@ -78,7 +78,7 @@ namespace PSTConverterWizard
                         }
                         if (!parentNode.Nodes.ContainsKey(path))
                         {
-                            TreeNode leafNode = parentNode.Nodes.Add(path, path, 19, 20);
+                            parentNode.Nodes.Add(path, path, 19, 20);
                         }
                         break;
                     }
@@ -90,8 +90,7 @@ namespace PSTConverterWizard
             else
             {
                 Action<TreeNode, string> method = AddPathToTree;
-                object[] args = new object[2] { parentNode, path };
-                object result = this.Invoke(method, args);
+                this.Invoke(method, parentNode, path);
             }
         }
 
@@ -271,7 +270,7 @@ namespace PSTConverterWizard
 
         private void AddRootNode()
         {
-            int num = this.folderTree.Nodes.Add(this.rootNode);
+            this.folderTree.Nodes.Add(this.rootNode);
             this.folderTree.Nodes[0].Expand();
             this.folderTree.Nodes[0].Nodes[0].Expand();
         }
@@ -341,8 +340,6 @@ namespace PSTConverterWizard
             {
                 try
                 {
-                    string message;
-                    MessageBoxButtons buttons;
                     int serverIndex;
                     int currentState = this.state;
                     try
@@ -352,17 +349,13 @@ namespace PSTConverterWizard
                         {
                             if (this.owner.operationMode == 24 && this.owner.mailboxTextBox.Text.Trim() == string.Empty)
                             {
-                                message = ResourceStrings.GetString(41691);
-                                buttons = MessageBoxButtons.OK;
-                                MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                                MessageBox.Show(ResourceStrings.GetString(41691), this.owner.applicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 this.owner.RestoreScanControls();
                                 finished = true;
                             }
                             else if (this.owner.operationMode != 24 && (this.owner.mailboxTextBox.Text.Trim() == string.Empty || this.owner.passwordTextBox.Text.Trim() == string.Empty))
                             {
-                                message = ResourceStrings.GetString(41744);
-                                buttons = MessageBoxButtons.OK;
-                                MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                                MessageBox.Show(ResourceStrings.GetString(41744), this.owner.applicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 this.owner.RestoreScanControls();
                                 finished = true;
                             }
@@ -404,9 +397,7 @@ namespace PSTConverterWizard
                                                     true)
                                                 .Build();
                                         this.clientApp = publicClientApplication;
-                                        string[] array = new string[1];
-                                        array[0] = ResourceStrings.GetString(30571);
-                                        this.scopes = array;
+                                        this.scopes = new string[] { ResourceStrings.GetString(30571) };
                                         tokenAwaiter = this.clientApp.AcquireTokenInteractive(this.scopes).ExecuteAsync().GetAwaiter();
                                         if (!tokenAwaiter.IsCompleted)
                                         {
@@ -474,9 +465,7 @@ namespace PSTConverterWizard
                                 this.owner.mailboxInfo = this.owner.Client.GetMailboxInfo(this.owner.mailboxTextBox.Text);
                                 if (this.owner.Client == null)
                                 {
-                                    message = ResourceStrings.GetString(42326);
-                                    buttons = MessageBoxButtons.OK;
-                                    MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                                    MessageBox.Show(ResourceStrings.GetString(42326), this.owner.applicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                     this.owner.RestoreScanControls();
                                     finished = true;
                                 }
@@ -504,9 +493,7 @@ namespace PSTConverterWizard
                             }
                             catch
                             {
-                                message = ResourceStrings.GetString(42326);
-                                buttons = MessageBoxButtons.OK;
-                                MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                                MessageBox.Show(ResourceStrings.GetString(42326), this.owner.applicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 this.owner.RestoreScanControls();
                                 finished = true;
                             }
@@ -519,9 +506,7 @@ namespace PSTConverterWizard
                     }
                     catch (Exception)
                     {
-                        message = ResourceStrings.GetString(18856);
-                        buttons = MessageBoxButtons.OK;
-                        MessageBox.Show(message, this.owner.applicationTitle, buttons, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(ResourceStrings.GetString(18856), this.owner.applicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.owner.RestoreScanControls();
                     }
                 }
@@ -566,7 +551,7 @@ namespace PSTConverterWizard
 
             public void ReadAddresses()
             {
-                bool found = this.owner.ReadMboxAddresses(this.node, this.nameContext.fileName, false);
+                this.owner.ReadMboxAddresses(this.node, this.nameContext.fileName, false);
             }
         }
     }

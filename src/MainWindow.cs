@@ -60,7 +60,7 @@ namespace PSTConverterWizard
                 PstFileReader pstReader = new PstFileReader();
                 try
                 {
-                    messageCount = pstReader.OpenFile(strTreePath.ToString());
+                    messageCount = pstReader.OpenFile(strTreePath);
                 }
                 catch
                 {
@@ -734,10 +734,10 @@ namespace PSTConverterWizard
                                     if (storeNameStart != -1)
                                     {
                                         storeName = strTreePath.Substring(storeNameStart + 1);
-                                        int extensionStart = storeName.ToString().LastIndexOf('.');
+                                        int extensionStart = storeName.LastIndexOf('.');
                                         if (extensionStart != -1)
                                         {
-                                            storeName = storeName.ToString().Substring(0, extensionStart);
+                                            storeName = storeName.Substring(0, extensionStart);
                                         }
                                     }
                                     string fileName = BuildFileName(mapiMessage, mail, processed);

@@ -36,7 +36,7 @@ namespace PstReader
                 return Assembly.Load(array);
             }
 
-            return (System.Reflection.Assembly)null;
+            return null;
         }
 
         private static string GetResourceName(System.Reflection.Assembly assembly)
@@ -45,12 +45,12 @@ namespace PstReader
             int num = text.IndexOf(',');
             if (num >= 0)
                 text = text.Substring(0, num);
-            return text.ToString((System.IFormatProvider)null) + (object)'&';
+            return text + '&';
         }
 
         private static System.Reflection.Assembly OnResourceResolve(object sender, System.ResolveEventArgs args)
         {
-            if (EmbeddedAssemblyLoader.loadedAssembly != (System.Reflection.Assembly)null)
+            if (EmbeddedAssemblyLoader.loadedAssembly != null)
             {
                 foreach (string manifestResourceName in EmbeddedAssemblyLoader.loadedAssembly.GetManifestResourceNames())
                 {
@@ -58,7 +58,7 @@ namespace PstReader
                         return EmbeddedAssemblyLoader.loadedAssembly;
                 }
 
-                return (System.Reflection.Assembly)null;
+                return null;
             }
             else
                 return EmbeddedAssemblyLoader.loadedAssembly;

@@ -8,10 +8,10 @@ namespace PstReader
   internal class PstFileReader : IDisposable
   {
     private const int Signature = -32330289;
-    private List<BlockSegments> blocks = (List<BlockSegments>) null;
-    private HashSet<int> visitedNodes = (HashSet<int>) null;
-    private FileStream fileStream = (FileStream) null;
-    private BinaryReader reader = (BinaryReader) null;
+    private List<BlockSegments> blocks = null;
+    private HashSet<int> visitedNodes = null;
+    private FileStream fileStream = null;
+    private BinaryReader reader = null;
 
     internal int OpenFile(string path)
     {
@@ -24,7 +24,7 @@ namespace PstReader
         this.fileStream = File.OpenRead(path);
         if (this.fileStream.Length > 512L)
         {
-          this.reader = new BinaryReader((Stream) this.fileStream);
+          this.reader = new BinaryReader(this.fileStream);
           byte[] header = this.reader.ReadBytes(512);
           if (this.ReadInt32(header, 0) == Signature && (this.ReadInt32(header, 228) == 0 == (this.ReadInt32(header, 196) == 0)) && (this.ReadInt32(header, 228) != 0 && this.ReadInt32(header, 196) != 0))
           {
@@ -45,11 +45,11 @@ namespace PstReader
         byte[] header;
         this.ReadBytesAt(offset, out header, 24);
         if (this.ReadInt32(header, 0) != offset)
-          throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(1), (object) this.ReadInt32(header, 0), (object) offset));
+          throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(1), this.ReadInt32(header, 0), offset));
         if (this.ReadInt32(header, 4) != 0)
-          throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(46), (object) this.ReadInt32(header, 4)));
+          throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(46), this.ReadInt32(header, 4)));
         offset += 24;
-        int entryCount = this.ReadInt32(header, 16) >> 8 & (int) byte.MaxValue;
+        int entryCount = this.ReadInt32(header, 16) >> 8 & byte.MaxValue;
         for (int index = 0; index < entryCount; ++index)
         {
           try
@@ -84,9 +84,9 @@ namespace PstReader
       byte[] header;
       this.ReadBytesAt(offset, out header, 12);
       if (this.ReadInt32(header, 0) != offset)
-        throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(1), (object) this.ReadInt32(header, 0), (object) offset));
+        throw new IndexOutOfRangeException(string.Format(ResourceStrings.GetString(1), this.ReadInt32(header, 0), offset));
       int position = offset + 12;
-      int propertyCount = this.ReadInt32(header, 8) >> 16 & (int) byte.MaxValue;
+      int propertyCount = this.ReadInt32(header, 8) >> 16 & byte.MaxValue;
       if (propertyCount > 0)
       {
         for (int index = 0; index < propertyCount; ++index)
@@ -125,7 +125,7 @@ namespace PstReader
 
     internal string ReadBlock(int blockIndex)
     {
-      string empty = string.Empty;
+      string text = string.Empty;
       if (blockIndex >= 0 && blockIndex < this.blocks.Count)
       {
         MemoryStream memoryStream = new MemoryStream();
@@ -133,15 +133,15 @@ namespace PstReader
         {
           for (int index = 0; index < this.blocks[blockIndex].segments.Count; ++index)
           {
-            long position = this.fileStream.Seek((long) this.blocks[blockIndex].segments[index].Key, SeekOrigin.Begin);
+            this.fileStream.Seek(this.blocks[blockIndex].segments[index].Key, SeekOrigin.Begin);
             byte[] buffer = this.reader.ReadBytes(this.blocks[blockIndex].segments[index].Value);
             memoryStream.Write(buffer, 0, buffer.Length);
           }
           memoryStream.Position = 0L;
           byte[] content = new byte[memoryStream.Length];
-          int read = memoryStream.Read(content, 0, content.Length);
+          memoryStream.Read(content, 0, content.Length);
           memoryStream.Close();
-          empty = Encoding.Default.GetString(content);
+          text = Encoding.Default.GetString(content);
         }
         finally
         {
@@ -149,7 +149,7 @@ namespace PstReader
             memoryStream.Dispose();
         }
       }
-      return empty;
+      return text;
     }
 
     internal void ExportBlock(int blockIndex, string path)
@@ -163,7 +163,7 @@ namespace PstReader
       {
         for (int index = 0; index < this.blocks[blockIndex].segments.Count; ++index)
         {
-          long position = this.fileStream.Seek((long) this.blocks[blockIndex].segments[index].Key, SeekOrigin.Begin);
+          this.fileStream.Seek(this.blocks[blockIndex].segments[index].Key, SeekOrigin.Begin);
           byte[] buffer = this.reader.ReadBytes(this.blocks[blockIndex].segments[index].Value);
           outputStream.Write(buffer, 0, buffer.Length);
         }
@@ -212,13 +212,13 @@ namespace PstReader
 
     private void ReadBytesAt(int offset, out byte[] buffer, int count)
     {
-      if ((int) this.reader.BaseStream.Seek((long) offset, SeekOrigin.Begin) != offset || (buffer = this.reader.ReadBytes(count)).Length != count)
+      if ((int) this.reader.BaseStream.Seek(offset, SeekOrigin.Begin) != offset || (buffer = this.reader.ReadBytes(count)).Length != count)
         throw new ArgumentException();
     }
 
     private int ReadInt24(byte[] buffer, int offset)
     {
-      return ((int) buffer[offset + 2] << 16) + ((int) buffer[offset + 1] << 8) + (int) buffer[offset];
+      return (buffer[offset + 2] << 16) + (buffer[offset + 1] << 8) + buffer[offset];
     }
 
     private int ReadInt32(byte[] buffer, int offset)
