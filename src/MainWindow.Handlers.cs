@@ -378,13 +378,13 @@ namespace PSTConverterWizard
                     }
                     if (ReadMboxAddresses(folderTree.SelectedNode, fileContext.fileName, true))
                     {
-                        AddressScanClosure scan = new AddressScanClosure();
-                        scan.nameContext = fileContext;
-                        scan.owner = this;
+                        ImportClosure import = new ImportClosure();
+                        import.nameContext = fileContext;
+                        import.owner = this;
                         scanGroupBox.Visible = true;
                         cancelButton.Visible = true;
-                        scan.node = folderTree.SelectedNode;
-                        scanThread = new Thread(new ThreadStart(scan.ReadAddresses));
+                        import.node = folderTree.SelectedNode;
+                        scanThread = new Thread(new ThreadStart(import.ReadAddresses));
                         scanThread.Start();
                         return;
                     }

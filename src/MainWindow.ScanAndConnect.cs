@@ -537,7 +537,7 @@ namespace PSTConverterWizard
             }
         }
 
-        private sealed class AddressScanClosure
+        private sealed class ImportClosure
         {
             public FileNameClosure nameContext;
 
@@ -545,7 +545,7 @@ namespace PSTConverterWizard
 
             public MainWindow owner;
 
-            public AddressScanClosure()
+            public ImportClosure()
             {
             }
 

@@ -460,7 +460,7 @@ namespace PSTConverterWizard
                                     string printPath = GetAvailableFilePath(folderPath, BuildFileName(mapiMessage, mail, processed), processed, ResourceStrings.GetString(31523));
                                     Aspose.Email.Printing.MailPrinter printer = new Aspose.Email.Printing.MailPrinter();
                                     printer.FormattingFlags = Aspose.Email.Printing.MessageFormattingFlags.None;
-                                    printer.Print(mail, printPath, (Aspose.Email.Printing.PrintFormat)0);
+                                    printer.Print(mail, printPath, Aspose.Email.Printing.PrintFormat.Tiff);
                                     if (File.Exists(htmlPath))
                                     {
                                         File.Delete(htmlPath);
@@ -501,7 +501,7 @@ namespace PSTConverterWizard
                                     mail.HtmlBody = document;
                                     File.WriteAllBytes(htmlPath, Encoding.UTF8.GetBytes(document));
                                     string documentExtension = iSavingType == 7 ? ResourceStrings.GetString(31532) : ResourceStrings.GetString(31541);
-                                    SautinSoft.UseOffice.eDirection direction = iSavingType == 7 ? (SautinSoft.UseOffice.eDirection)21 : (SautinSoft.UseOffice.eDirection)19;
+                                    SautinSoft.UseOffice.eDirection direction = iSavingType == 7 ? SautinSoft.UseOffice.eDirection.HTML_to_DOC : SautinSoft.UseOffice.eDirection.HTML_to_RTF;
                                     string documentPath = GetAvailableFilePath(folderPath, BuildFileName(mapiMessage, mail, processed), processed, documentExtension);
                                     officeConverter.ConvertFile(htmlPath, documentPath, direction);
                                     if (File.Exists(htmlPath))
@@ -571,7 +571,7 @@ namespace PSTConverterWizard
                                             bodyEntity.CreateHeader(ResourceStrings.GetString(31664)).SetHeaderVal(sender);
                                             notesDocument.ReplaceItemValue(ResourceStrings.GetString(31673), mail.Date);
                                             notesStream.Open(htmlPath, "");
-                                            bodyEntity.SetContentFromBytes(notesStream, ResourceStrings.GetString(31694), (Domino.MIME_ENCODING)0);
+                                            bodyEntity.SetContentFromBytes(notesStream, ResourceStrings.GetString(31694), Domino.MIME_ENCODING.ENC_NONE);
                                             notesSession.ConvertMime = true;
                                             Domino.NotesRichTextItem attachmentItem = notesDocument.CreateRichTextItem(ResourceStrings.GetString(31741));
                                             foreach (Attachment attachment in mail.Attachments)
@@ -867,7 +867,7 @@ namespace PSTConverterWizard
                                     reloadedMessage.HtmlBody = document;
                                     File.WriteAllBytes(htmlPath, Encoding.UTF8.GetBytes(document));
                                     string documentPath = GetAvailableFilePath(folderPath, BuildFileName(mapiMessage, reloadedMessage, processed), processed, ResourceStrings.GetString(32105));
-                                    officeConverter.ConvertFile(htmlPath, documentPath, (SautinSoft.UseOffice.eDirection)24);
+                                    officeConverter.ConvertFile(htmlPath, documentPath, SautinSoft.UseOffice.eDirection.HTML_to_ODT);
                                     if (File.Exists(htmlPath))
                                     {
                                         File.Delete(htmlPath);
@@ -1044,7 +1044,7 @@ namespace PSTConverterWizard
                                                 if (mimeMessage.LoadMessage(emlPath))
                                                 {
                                                     uploaded = clientImapTargetMailBee.UploadMessage(mimeMessage, folderPath,
-                                                        MailBee.ImapMail.MessageFlagSet.SystemFlagsToString((MailBee.ImapMail.SystemMessageFlags)1),
+                                                        MailBee.ImapMail.MessageFlagSet.SystemFlagsToString(MailBee.ImapMail.SystemMessageFlags.Seen),
                                                         mimeMessage.Date);
                                                 }
                                             }
